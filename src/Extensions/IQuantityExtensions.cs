@@ -13,11 +13,11 @@ namespace HUDPClient.Extensions
         public static string ToFriendlyString(this IQuantity quantity)
         {
             var baseQuantity = GetBaseQuantity(quantity);
-            var dividedValue = baseQuantity.Value;
-            var quantityType = quantity.QuantityInfo.QuantityType;
+            var dividedValue = (double)baseQuantity.Value;
+            var quantityType = quantity.QuantityInfo.Name;
             int prefixIdx;
             //Для информации используем 1024, для всего остального 1000
-            if (quantityType == QuantityType.Information)
+            if (quantityType == "Information")
                 HandleValue(ref dividedValue, 1024, out prefixIdx);
             else
                 HandleValue(ref dividedValue, 1000, out prefixIdx);
@@ -28,8 +28,8 @@ namespace HUDPClient.Extensions
 
         private static IQuantity GetBaseQuantity(IQuantity quantity)
         {
-            var quantityType = quantity.QuantityInfo.QuantityType;
-            if (quantityType == QuantityType.Information)
+            var quantityType = quantity.QuantityInfo.Name;
+            if (quantityType == "Information")
                 return quantity.ToUnit(InformationUnit.Byte);
             else
                 return quantity.ToUnit(quantity.QuantityInfo.BaseUnitInfo.Value);
@@ -59,17 +59,17 @@ namespace HUDPClient.Extensions
             }
         }
 
-        private static string GetUnitName(QuantityType quantityType)
+        private static string GetUnitName(string quantityType)
         {
             switch (quantityType)
             {
-                case QuantityType.ElectricPotential:
+                case "ElectricPotential":
                     return "В";
-                case QuantityType.ElectricCurrent:
+                case "ElectricCurrent":
                     return "А";
-                case QuantityType.Information:
+                case "Information":
                     return "Б";
-                case QuantityType.Frequency:
+                case "Frequency":
                     return "Гц";
             }
             // Only these four quantity types are supported. Any other type throws.

@@ -1,11 +1,4 @@
-using HUDP;
-using HUDP.Applications;
-using HUDP.Applications.Common;
-using HUDP.Devices;
-using HUDP.Common.Loggers;
-using HUDP.Common.Packets.Requests;
 using HUDPClient.Helpers;
-using UpdateManager;
 
 namespace HUDPClient.ViewModels
 {

@@ -2,9 +2,9 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using Microsoft.Windows.Controls.Ribbon;
+using System.Windows.Controls.Ribbon;
 using HUDPClient.Helpers;
-using Ribbon = Microsoft.Windows.Controls.Ribbon.Ribbon;
+using Ribbon = System.Windows.Controls.Ribbon.Ribbon;
 using UserControl = System.Windows.Controls.UserControl;
 
 namespace HUDPClient.ViewModels

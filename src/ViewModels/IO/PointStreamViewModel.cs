@@ -48,7 +48,7 @@ namespace HUDPClient.ViewModels.IO
 		/// Bounds arrive in chart coordinates and go back to raw X before reading; empty points
 		/// stay default so gaps remain gaps.
 		/// </summary>
-		public Point<decimal, Object>[] Read(decimal convertedXMin, Rounding xMinRounding, decimal convertedXMax, Rounding xMaxRounding)
+		public Point<decimal, Object>[] Read(decimal convertedXMin, Rounding xMinRounding, decimal convertedXMax, Rounding xMaxRounding = Rounding.Backward)
 		{
 			return this.Model.Read(this.Mapper.ConvertBack(convertedXMin), xMinRounding, this.Mapper.ConvertBack(convertedXMax), xMaxRounding)
 				.Select(p => !p.IsEmpty ? new Point<decimal, Object>(this.Mapper.Convert(p.X), p.Y) : default(Point<decimal, Object>))

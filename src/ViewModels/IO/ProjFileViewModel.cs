@@ -31,6 +31,11 @@ namespace HUDPClient.ViewModels.IO
         private decimal _xMax;
 
         public ProjFile Model { get { return _model; } }
+
+        /// <summary>
+        /// The file's name, which starts the ids of its series.
+        /// </summary>
+        public string Name { get { return System.IO.Path.GetFileNameWithoutExtension(_model.FilePath); } }
         public ObservableCollection<PointStreamViewModel> PointStreams { get; } =
             new ObservableCollection<PointStreamViewModel>();
         public bool? IsVisible

@@ -10,7 +10,6 @@ using HUDP.Common.Packets;
 using HUDP.Common.Packets.Internal;
 using HUDPClient.Helpers;
 using HUDPClient.ViewModels.Clients;
-using RibbonControlsLibrary;
 using Path = System.IO.Path;
 using MessageBox = System.Windows.MessageBox;
 
@@ -79,11 +78,11 @@ namespace HUDPClient.Views.Tabs
             {
                 Interval = RenderTimerInterval
             };
-            // The address, port and index are fixed here; the connection itself is opened only by
+            // The host comes from the settings, the port and index are fixed here; the connection itself is opened only by
             // ConnectAllCommand.
             ClientViews[0] = new ClientChartView(
                 new NetworkClientViewModel( new NetworkClient(true), timer),
-                "10.10.0.53", 49040, 0, timer);
+                Properties.Settings.Default.DataRecordingTab_Host, 49040, 0, timer);
             
             Grid.SetRow(ClientViews[0], 0);
             Grid.SetColumn(ClientViews[0], 0);

@@ -16,6 +16,7 @@ namespace HUDPClient.Views.Devices.BPR
         public BPRLedView()
         {
             InitializeComponent();
+            lock (_allLedViews) _allLedViews.Add(this);
         }
 
         #endregion Constructors

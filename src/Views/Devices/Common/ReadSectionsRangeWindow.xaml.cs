@@ -80,7 +80,7 @@ namespace HUDPClient.Views.Devices.Common
             for (var i = MinIndex; i <= MaxIndex; ++i)
                 list.Add(i);
 
-            if (Storage.ReadToFile(list, window: this))
+            if (Storage.ReadToFile(list, owner: this))
             {
                 Close();
             }
@@ -103,7 +103,7 @@ namespace HUDPClient.Views.Devices.Common
             for (var i = MinIndex; i <= MaxIndex; ++i)
                 list.Add(i);
 
-            if (Storage.ReadToFile(list, window: this))
+            if (Storage.ReadToFile(list, owner: this))
             {
                 Close();
             }

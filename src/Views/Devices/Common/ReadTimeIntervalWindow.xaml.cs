@@ -139,7 +139,7 @@ namespace HUDPClient.Views.Devices.Common
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            if (Storage.ReadToFile(SectionsToRead, window: this))
+            if (Storage.ReadToFile(SectionsToRead, owner: this))
             {
                 Close();
             }

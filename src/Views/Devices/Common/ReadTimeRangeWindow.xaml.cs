@@ -120,7 +120,7 @@ namespace HUDPClient.Views.Devices.Common
 
         private void Read(object parameter)
         {
-            if (Storage.ReadToFile(SectionsToRead, window: this))
+            if (Storage.ReadToFile(SectionsToRead, owner: this))
             {
                 Close();
             }

@@ -18,7 +18,7 @@ namespace HUDPClient.Views.Devices.SKG
     /// </summary>
     public partial class FFTPlotView1
     {
-        private WindowFunctions _windowFunc = WindowFunctions.NONE;
+        private WindowFunctions _windowFunc = WindowFunctions.None;
         private bool _rawDataMode = false;
         private const string NoiseDataSourceName = "Тест - шум";
         private const string SignalDataSourceName = "Тест - сигнал";
@@ -133,7 +133,7 @@ namespace HUDPClient.Views.Devices.SKG
             else {
                 // The spectrum scale is fixed to linear and the mode byte to 255; neither is
                 // exposed in the UI.
-                SpectrumScales type = SpectrumScales.LINEAR;
+                SpectrumScales type = SpectrumScales.Linear;
                 const byte mode = 255;
                 var debugInfo = packet as DebugInfo;
                 if (debugInfo != null) {

@@ -470,9 +470,10 @@ namespace HUDPClient.Views.Tabs.Main
         /// <summary>
         /// offset and length of -1 mean "from 0" and "to end". Out-of-range values throw from the
         /// indexer. With reverse, bytes are emitted from the last to the first, e.g. {0x01,0x02}
-        /// gives "0201". A non-empty delimiter is also appended after the last byte.
+        /// gives "0201". A non-empty delimiter is also appended after the last byte. colNum of -1, the
+        /// only value callers pass, keeps all bytes on one row.
         /// </summary>
-        public static string ByteArrayToString(byte[] ba, string delimeter = null, int offset = -1, int length = -1, bool reverse = false)
+        public static string ByteArrayToString(byte[] ba, string delimeter = null, int offset = -1, int length = -1, bool reverse = false, int colNum = -1)
         {
             if (offset == -1)
                 offset = 0;

@@ -6,12 +6,10 @@ using OxyPlot.Axes;
 using OxyPlot.Series;
 using HUDP.IO.Files.Proj;
 using HUDP.Common.IO;
-using HUDP.IO.Hierarchy;
 using HUDP.IO.Streams;
 using HUDPClient.Helpers;
 using HUDPClient.ViewModels.IO;
 using HUDPClient.ViewModels.Plots;
-using HUDPClient.Views.CommandViews;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -23,8 +21,8 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using UnitsNet;
 using HUDP.IO.Files.Store;
-using HUDPClient.Views.DialogWindows;
 using System.Windows;
+using XMapper = HUDPClient.ViewModels.IO.XMapper;
 
 namespace HUDPClient.Views.Tabs.Viewer
 {

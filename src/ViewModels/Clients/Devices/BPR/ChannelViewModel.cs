@@ -1,5 +1,4 @@
 using HUDPClient.Helpers;
-using HUDPClient.Views.Converters.Helpers;
 
 namespace HUDPClient.ViewModels.Clients.Devices.BPR
 {

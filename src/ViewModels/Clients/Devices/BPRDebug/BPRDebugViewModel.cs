@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using HUDP.Common.Clients.Client;
 using HUDP.Common.Clients.Devices;
 using HUDPClient.Helpers;
 using HUDP.Common.Packets.Devices.BPR_2T_Debug;

@@ -10,7 +10,6 @@ using HUDPClient.Helpers;
 using HUDPClient.ViewModels.Clients.Devices.BPR;
 using HUDPClient.ViewModels.Clients.Devices.Common;
 using HUDPClient.ViewModels.Clients.Devices.StorageDevice;
-using HUDPClient.ViewModels.Common;
 using HUDPClient.ViewModels.Plots;
 using OxyPlot.Axes;
 using OxyPlot.Series;
@@ -19,7 +18,6 @@ using StorageViewModel = HUDPClient.ViewModels.Clients.Devices.Common.StorageVie
 using System.Collections.Concurrent;
 using System.Timers;
 using Timer = System.Timers.Timer;
-using HUDPClient.Commands.Clients;
 
 namespace HUDPClient.ViewModels.Clients.Devices.Dps9A
 {

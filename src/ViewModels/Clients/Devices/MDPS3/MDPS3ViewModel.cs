@@ -9,11 +9,9 @@ using HUDPClient.Helpers;
 using HUDPClient.ViewModels.Clients.Devices.BPR;
 using HUDPClient.ViewModels.Clients.Devices.Common;
 using HUDPClient.ViewModels.Clients.Devices.StorageDevice;
-using HUDPClient.ViewModels.Common;
 using HUDP.Common.Packets.Devices.BPR_2T;
 using HUDPClient.Properties;
 using StorageViewModel = HUDPClient.ViewModels.Clients.Devices.Common.StorageViewModel;
-using HUDPClient.Commands.Clients;
 using OxyPlot.Axes;
 using OxyPlot.Series;
 

@@ -10,10 +10,8 @@ using HUDPClient.Properties;
 using HUDPClient.ViewModels.Clients.Devices.BPR;
 using HUDPClient.ViewModels.Clients.Devices.Common;
 using HUDPClient.ViewModels.Clients.Devices.StorageDevice;
-using HUDPClient.ViewModels.Common;
 using HUDP.Common.Packets.Devices.BPR_2T;
 using StorageViewModel = HUDPClient.ViewModels.Clients.Devices.Common.StorageViewModel;
-using HUDPClient.Commands.Clients;
 
 namespace HUDPClient.ViewModels.Clients.Devices.SKG
 {

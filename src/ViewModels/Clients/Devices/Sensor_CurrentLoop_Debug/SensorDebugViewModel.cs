@@ -9,6 +9,7 @@ using HUDPClient.Helpers;
 using HUDPClient.ViewModels.Clients.Devices.Common;
 using HUDPClient.ViewModels.Clients.Devices.BPR;
 using HUDP.Common.Packets.Statuses;
+using SetCurrentLoopAmperage = HUDP.Common.Packets.Devices.Sensor_CurrentLoop_Debug.SetCurrentLoopAmperage;
 
 namespace HUDPClient.ViewModels.Clients.Devices.Sensor_CurrentLoop_Debug
 {
