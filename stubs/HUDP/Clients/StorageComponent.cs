@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using HUDP.Common.Packets;
 using HUDP.Common.Packets.Storage;
 using HUDP.Common.Packets.StorageData;
+using HUDP.IO.Files.Store;
 using Acknowledge = HUDP.Common.Packets.Common.Acknowledge;
 using AcknowledgeResults = HUDP.Common.Packets.Common.AcknowledgeResults;
 using ReadRequest = HUDP.Common.Packets.Storage.Read;
@@ -137,7 +138,7 @@ namespace HUDP.Common.Clients.Devices.Common
             if (metadata == null)
                 return;
             var sectionSize = StorageInfo.SectionSize;
-            using (var file = new StorFileWriter(fileName, _device, sectionSize))
+            using (var file = new StorFileWriter(fileName, _device.DeviceType, _device.SerialNumber, _device.Address, sectionSize))
             {
                 for (var i = 0; i < indices.Count && !_cancelled; i++)
                 {
@@ -149,7 +150,7 @@ namespace HUDP.Common.Clients.Devices.Common
                         break;
                     if (bytes.Length != sectionSize)
                         throw new InvalidDataException($"Секция {indices[i]} прочитана не полностью.");
-                    file.WriteSection(section, bytes);
+                    file.WriteSection(section.Index, section.IsEmpty, section.ShortDateTime?.DateTime ?? DateTime.MinValue, bytes);
                     ProgressChanged?.Invoke(this, 100.0 * (i + 1) / indices.Count);
                 }
             }

@@ -1,38 +1,27 @@
 // Part of the plain replacement for the HUDP library (outside code that no registry serves).
 using System;
 using System.IO;
-using System.Text;
 using HUDP.Common.Packets;
 using HUDP.Packets;
 
 namespace HUDP.IO.Files.Store
 {
     /// <summary>
-    /// Records packets as they arrive into a .stor file (layout at the top of
-    /// StorageComponent.cs): records fill sections of SectionSize bytes, and Close writes the
-    /// last one and the section count.
+    /// Records packets as they arrive into a .stor file (layout in StorFileWriter.cs): records
+    /// fill sections of SectionSize bytes, and Close writes the last one.
     /// </summary>
     public class StorRecorder
     {
         public const int SectionSize = 65536;
 
-        private readonly BinaryWriter _writer;
-        private readonly long _countPosition;
+        private readonly StorFileWriter _file;
         private readonly MemoryStream _section = new MemoryStream();
         private DateTime _sectionTime;
         private int _sectionsCount;
 
         public StorRecorder(string fileName, DeviceTypes deviceType, uint serialNumber, byte address)
         {
-            _writer = new BinaryWriter(File.Create(fileName));
-            _writer.Write(Encoding.ASCII.GetBytes("HSTOR"));
-            _writer.Write((byte)1);
-            _writer.Write((byte)deviceType);
-            _writer.Write(serialNumber);
-            _writer.Write(address);
-            _writer.Write((uint)SectionSize);
-            _countPosition = _writer.BaseStream.Position;
-            _writer.Write(0u);
+            _file = new StorFileWriter(fileName, deviceType, serialNumber, address, SectionSize);
         }
 
         public void Write(Packet packet)
@@ -52,19 +41,13 @@ namespace HUDP.IO.Files.Store
         {
             if (_section.Length > 0)
                 WriteSection();
-            _writer.Seek((int)_countPosition, SeekOrigin.Begin);
-            _writer.Write(_sectionsCount);
-            _writer.Close();
+            _file.Dispose();
         }
 
         private void WriteSection()
         {
-            _writer.Write(_sectionsCount++);
-            _writer.Write((byte)0);
-            _writer.Write(_sectionTime.Ticks);
             _section.SetLength(SectionSize);
-            _writer.Write(_section.ToArray());
-            _writer.Flush();
+            _file.WriteSection(_sectionsCount++, false, _sectionTime, _section.ToArray());
             _section.SetLength(0);
         }
     }

@@ -13,39 +13,43 @@
 using System;
 using System.IO;
 using System.Text;
-using HUDP.Common.Packets.StorageData;
+using HUDP.Common.Packets;
 
-namespace HUDP.Common.Clients.Devices.Common
+namespace HUDP.IO.Files.Store
 {
     /// <summary>
     /// Writes a .stor file section by section; Dispose sets the section count to the sections
     /// written, so an interrupted download still leaves a valid file.
     /// </summary>
-    internal sealed class StorFileWriter : IDisposable
+    public sealed class StorFileWriter : IDisposable
     {
         private readonly BinaryWriter _writer;
         private readonly long _countPosition;
         private uint _count;
 
-        public StorFileWriter(string fileName, Device device, uint sectionSize)
+        public StorFileWriter(string fileName, DeviceTypes deviceType, uint serialNumber, byte address, uint sectionSize)
         {
             _writer = new BinaryWriter(File.Create(fileName));
             _writer.Write(Encoding.ASCII.GetBytes("HSTOR"));
             _writer.Write((byte)1);
-            _writer.Write((byte)device.DeviceType);
-            _writer.Write(device.SerialNumber);
-            _writer.Write(device.Address);
+            _writer.Write((byte)deviceType);
+            _writer.Write(serialNumber);
+            _writer.Write(address);
             _writer.Write(sectionSize);
             _countPosition = _writer.BaseStream.Position;
             _writer.Write(0u);
         }
 
-        public void WriteSection(SectionMetadata metadata, byte[] bytes)
+        /// <summary>
+        /// Writes a section; time is that of its first record, ignored for an empty one.
+        /// </summary>
+        public void WriteSection(int index, bool isEmpty, DateTime time, byte[] bytes)
         {
-            _writer.Write(metadata.Index);
-            _writer.Write(metadata.IsEmpty);
-            _writer.Write(metadata.IsEmpty || metadata.ShortDateTime == null ? 0L : metadata.ShortDateTime.DateTime.ToUniversalTime().Ticks);
+            _writer.Write(index);
+            _writer.Write(isEmpty);
+            _writer.Write(isEmpty ? 0L : time.ToUniversalTime().Ticks);
             _writer.Write(bytes);
+            _writer.Flush();
             _count++;
         }
 
