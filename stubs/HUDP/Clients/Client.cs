@@ -50,16 +50,13 @@ namespace HUDP.Common.Clients
         public event PacketReceivedEventHandler UnhandledPacketReceived;
         public event PacketSendedEventHandler PacketSended;
         public event BytesReceivedEventHandler BytesReceived;
-        public event HUDPPacketDecoder<Packet, HUDPHelperV2>.InvalidPacketDecodedEventHandler InvalidPacketDecoded
-        {
-            add => Decoder.InvalidPacketDecoded += value;
-            remove => Decoder.InvalidPacketDecoded -= value;
-        }
+        public event HUDPPacketDecoder<Packet, HUDPHelperV2>.InvalidPacketDecodedEventHandler InvalidPacketDecoded;
 
         protected readonly HUDPPacketDecoder<Packet, HUDPHelperV2> Decoder = new HUDPPacketDecoder<Packet, HUDPHelperV2>();
         private readonly ConcurrentDictionary<long, BlockingCollection<Packet>> _pending = new ConcurrentDictionary<long, BlockingCollection<Packet>>();
         private readonly ConcurrentDictionary<byte, Device> _devices = new ConcurrentDictionary<byte, Device>();
         private readonly object _writeLock = new object();
+        private readonly SynchronizationContext _context = SynchronizationContext.Current;
         private readonly bool _usePing;
         private readonly int _pingInterval;
         private Timer _pingTimer;
@@ -75,7 +72,7 @@ namespace HUDP.Common.Clients
                 if (_state == value)
                     return;
                 _state = value;
-                StateChanged?.Invoke(this, value);
+                Raise(() => StateChanged?.Invoke(this, value));
             }
         }
 
@@ -88,7 +85,23 @@ namespace HUDP.Common.Clients
             _usePing = usePing;
             _pingInterval = pingInterval;
             Decoder.PacketDecoded += (s, packet) => HandlePacket(packet);
-            Decoder.InvalidPacketDecoded += (s, buffer, ex) => Statistics.AddInvalidPacket();
+            Decoder.InvalidPacketDecoded += (s, buffer, ex) =>
+            {
+                Statistics.AddInvalidPacket();
+                Raise(() => InvalidPacketDecoded?.Invoke(this, buffer, ex));
+            };
+        }
+
+        /// <summary>
+        /// Raises an event, in order, on the thread that made the client (in the program, the UI
+        /// thread, so that handlers may touch what the views bind), or at once where it has none.
+        /// </summary>
+        protected void Raise(Action raise)
+        {
+            if (_context == null)
+                raise();
+            else
+                _context.Post(_ => raise(), null);
         }
 
         /// <summary>
@@ -117,7 +130,8 @@ namespace HUDP.Common.Clients
         protected void OnBytesReceived(byte[] buffer, int length)
         {
             Statistics.AddBytes(length);
-            BytesReceived?.Invoke(this, buffer, length);
+            var bytes = buffer.Take(length).ToArray();
+            Raise(() => BytesReceived?.Invoke(this, bytes, bytes.Length));
             Decoder.Decode(buffer, length);
         }
 
@@ -148,13 +162,13 @@ namespace HUDP.Common.Clients
         protected void HandlePacket(Packet packet)
         {
             Statistics.AddPacket();
-            PacketReceived?.Invoke(this, packet);
+            Raise(() => PacketReceived?.Invoke(this, packet));
             if (packet.TimeStamp != 0 && _pending.TryGetValue(packet.TimeStamp, out var answers))
                 answers.Add(packet);
             else if (packet.TimeStamp == 0)
-                AsyncPacketReceived?.Invoke(this, packet);
+                Raise(() => AsyncPacketReceived?.Invoke(this, packet));
             else
-                UnhandledPacketReceived?.Invoke(this, packet);
+                Raise(() => UnhandledPacketReceived?.Invoke(this, packet));
         }
 
         private long NextId()
@@ -178,7 +192,7 @@ namespace HUDP.Common.Clients
             var frame = ((HUDPHelper)Helper.Instance).Encode(packet);
             lock (_writeLock)
                 Write(frame);
-            PacketSended?.Invoke(this, packet);
+            Raise(() => PacketSended?.Invoke(this, packet));
         }
 
         /// <summary>
@@ -256,7 +270,7 @@ namespace HUDP.Common.Clients
         public void Scan(byte minAddress, byte maxAddress, int numberOfAttempts, int? timeout = null)
         {
             Interlocked.Increment(ref _scans);
-            ScanningStarted?.Invoke(this, EventArgs.Empty);
+            Raise(() => ScanningStarted?.Invoke(this, EventArgs.Empty));
             try
             {
                 for (var address = minAddress; address <= maxAddress && State == ClientStates.Connected; address++)
@@ -268,7 +282,7 @@ namespace HUDP.Common.Clients
                         var info = Send<GetInfo, Info>(address, numberOfAttempts, 0, timeout);
                         var device = new Device(this, address, info.DeviceType) { Info = info };
                         if (_devices.TryAdd(address, device))
-                            DeviceConnected?.Invoke(this, device);
+                            Raise(() => DeviceConnected?.Invoke(this, device));
                     }
                     catch (Exception)
                     {
@@ -280,14 +294,14 @@ namespace HUDP.Common.Clients
             finally
             {
                 Interlocked.Decrement(ref _scans);
-                ScanningCompleted?.Invoke(this, EventArgs.Empty);
+                Raise(() => ScanningCompleted?.Invoke(this, EventArgs.Empty));
             }
         }
 
         private void RemoveDevice(byte address)
         {
             if (_devices.TryRemove(address, out var device))
-                DeviceDisconnected?.Invoke(this, device);
+                Raise(() => DeviceDisconnected?.Invoke(this, device));
         }
 
         private void PingDevices()

@@ -157,7 +157,7 @@ namespace HUDP.Common.Clients
             decoder.PacketDecoded += (s, packet) =>
             {
                 HandlePacket(packet);
-                UdpDataReceived?.Invoke(this, packet);
+                Raise(() => UdpDataReceived?.Invoke(this, packet));
             };
             try
             {
