@@ -48,6 +48,7 @@ namespace HUDPClient.ViewModels.Stands
         {
             Client = client;
             Client.PropertyChanged += Client_PropertyChanged;
+            BPR = Client.MainDevice as BPRViewModel;
             
             SensorDebug = (SensorDebugViewModel)Client.CreateDevice(SensorDebugAddress, DeviceTypes.Sensor_CurrentLoop_Debug);
             BPRDebug = (BPRDebugViewModel)Client.CreateDevice(BPRDebugAddress, DeviceTypes.BPR_2T_Debug);
