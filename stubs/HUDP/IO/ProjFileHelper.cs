@@ -1,15 +1,6 @@
 // Part of the plain replacement for the HUDP library (outside code that no registry serves).
 //
-// The .stor file, all little-endian:
-//   .stor    = "HSTOR" (5 ASCII bytes) | version u8 = 1 | device type u8 (DeviceTypes) | serial number u32
-//              | device address u8 | body
-//   .storold = body alone (the older form: no header, no device block)
-//   body     = section size u32 | section count u32 | section * count
-//   section  = index i32 | isEmpty u8 | time i64 (UTC ticks of its first record, 0 when empty)
-//              | the section's raw bytes (section size bytes)
-//   raw      = record, record, ... ; a record length of 0 or 0xFFFF, or too few bytes left, ends the section
-//   record   = length u16 (of content) | time i64 (UTC ticks when recorded) | content
-//   content  = one HUDP frame's content, unescaped (HUDPHelper.FromContent decodes it)
+// Reads the .stor file whose layout is at the top of StorFileWriter.cs.
 // A file that does not begin with "HSTOR" is read as the older form, whatever its extension.
 using System;
 using System.Collections;
