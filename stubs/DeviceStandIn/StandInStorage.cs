@@ -7,6 +7,7 @@ using HUDP.Common.Packets.Internal;
 using HUDP.Common.Packets.Signals;
 using HUDP.Common.Packets.Storage;
 using HUDP.Common.Packets.StorageData;
+using HUDP.IO.Files.Store;
 using HUDP.Packets;
 using Acknowledge = HUDP.Common.Packets.Common.Acknowledge;
 using AcknowledgeResults = HUDP.Common.Packets.Common.AcknowledgeResults;
@@ -25,9 +26,7 @@ namespace DeviceStandIn
         private const int SectionsCount = 64;
         private const int FilledCount = 40;
         private const int SlotsCount = 4;
-        private const int RecordHeader = 10;
 
-        private static readonly HUDPHelper FrameHelper = (HUDPHelper)Helper.Instance;
         private readonly object _sync = new object();
         private readonly byte[] _bytes = new byte[SectionSize * SectionsCount];
         private readonly byte[][] _slots = Enumerable.Repeat(new byte[0], SlotsCount).ToArray();
@@ -171,10 +170,9 @@ namespace DeviceStandIn
         /// </summary>
         private bool TryAppend(Packet packet, DateTime time)
         {
-            var content = FrameHelper.ToContent(packet);
-            if (_position + RecordHeader + content.Length > SectionSize)
+            var record = StorFileWriter.ToRecord(packet, time);
+            if (_position + record.Length > SectionSize)
                 return false;
-            var record = BitConverter.GetBytes((ushort)content.Length).Concat(BitConverter.GetBytes(time.Ticks)).Concat(content).ToArray();
             record.CopyTo(_bytes, _current * SectionSize + _position);
             _position += record.Length;
             return true;

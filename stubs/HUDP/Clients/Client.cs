@@ -78,7 +78,6 @@ namespace HUDP.Common.Clients
 
         public bool IsScanning => _scans > 0;
         public ClientStatistics Statistics { get; } = new ClientStatistics();
-        public IEnumerable<Device> Devices => _devices.Values.OrderBy(d => d.Address);
 
         protected Client(bool usePing, int pingInterval = 2000)
         {
@@ -333,8 +332,6 @@ namespace HUDP.Common.Clients
 
         private static long CurrentSecond => DateTime.UtcNow.Ticks / TimeSpan.TicksPerSecond;
 
-        public event EventHandler StatisticsUpdated;
-
         public double ReceivedPacketRate { get { Roll(); return _lastPackets; } }
         public double ReceivedByteRate { get { Roll(); return _lastBytes; } }
         public long InvalidPacketsCount => Interlocked.Read(ref _invalidPacketsCount);
@@ -378,7 +375,6 @@ namespace HUDP.Common.Clients
                 }
                 _second = now;
             }
-            StatisticsUpdated?.Invoke(this, EventArgs.Empty);
         }
     }
 }

@@ -122,7 +122,6 @@ namespace HUDP.Common.Clients
 
         public string Host { get; private set; }
         public int TcpPort { get; private set; }
-        public int UdpPort { get; private set; }
 
         public NetworkClient(bool usePing) : base(usePing, 2000, 65536)
         {
@@ -132,7 +131,6 @@ namespace HUDP.Common.Clients
         {
             Host = host;
             TcpPort = tcpPort;
-            UdpPort = udpPort;
             Open(() =>
             {
                 var udp = new UdpClient(new IPEndPoint(IPAddress.Any, udpPort));

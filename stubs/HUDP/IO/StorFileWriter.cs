@@ -12,8 +12,10 @@
 //   content  = one HUDP frame's content, unescaped, as HUDPHelper.ToContent gives it
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using HUDP.Common.Packets;
+using HUDP.Packets;
 
 namespace HUDP.IO.Files.Store
 {
@@ -38,6 +40,15 @@ namespace HUDP.IO.Files.Store
             _writer.Write(sectionSize);
             _countPosition = _writer.BaseStream.Position;
             _writer.Write(0u);
+        }
+
+        /// <summary>
+        /// One record of a section: the packet's frame content, recorded at time.
+        /// </summary>
+        public static byte[] ToRecord(Packet packet, DateTime time)
+        {
+            var content = ((HUDPHelper)Helper.Instance).ToContent(packet);
+            return BitConverter.GetBytes((ushort)content.Length).Concat(BitConverter.GetBytes(time.ToUniversalTime().Ticks)).Concat(content).ToArray();
         }
 
         /// <summary>

@@ -2,7 +2,6 @@
 using System;
 using System.IO;
 using HUDP.Common.Packets;
-using HUDP.Packets;
 
 namespace HUDP.IO.Files.Store
 {
@@ -26,15 +25,12 @@ namespace HUDP.IO.Files.Store
 
         public void Write(Packet packet)
         {
-            var content = ((HUDPHelper)Helper.Instance).ToContent(packet);
-            if (_section.Length + 10 + content.Length > SectionSize)
+            var record = StorFileWriter.ToRecord(packet, DateTime.UtcNow);
+            if (_section.Length + record.Length > SectionSize)
                 WriteSection();
             if (_section.Length == 0)
                 _sectionTime = DateTime.UtcNow;
-            var record = new BinaryWriter(_section);
-            record.Write((ushort)content.Length);
-            record.Write(DateTime.UtcNow.Ticks);
-            record.Write(content);
+            _section.Write(record, 0, record.Length);
         }
 
         public void Close()
