@@ -88,6 +88,16 @@ namespace DeviceStandIn
             foreach (var device in devices)
                 Console.WriteLine($"[{device.Address}] {device.Info.DeviceType} №{device.Info.SerialNumber}: {device.Info.DeviceType.GetFullName()}");
             Console.WriteLine($"Bus on 127.0.0.1:{port}. Ctrl+C stops.");
+            var bprs = devices.OfType<BprDevice>().ToList();
+            if (bprs.Count > 0)
+            {
+                Console.WriteLine("Enter presses the BPR-2T's Mode button (held 3 s).");
+                new Thread(() =>
+                {
+                    while (Console.ReadLine() != null)
+                        bprs.ForEach(bpr => bpr.PressMode());
+                }) { IsBackground = true }.Start();
+            }
             try
             {
                 network.Start();

@@ -31,6 +31,11 @@ namespace DeviceStandIn
         /// The BPR debug board's last line test (OpenTest, ShortCircuitTest or ControlTest), or null.
         /// </summary>
         public Packet Test { get; set; }
+
+        /// <summary>
+        /// The line condition the sensor board was last told to make.
+        /// </summary>
+        public Sensor.LineCodes LineCode { get; set; }
     }
 
     /// <summary>
@@ -48,11 +53,17 @@ namespace DeviceStandIn
         private readonly StandLine _line;
         private ushort _current6Ma, _current18Ma, _config;
         private byte _mode;
+        private DateTime _modePressedUntil;
 
         public BprDevice(byte address, StandLine line) : base(address, DeviceTypes.BPR_2T, true)
         {
             _line = line;
         }
+
+        /// <summary>
+        /// Holds the Mode button down for three seconds.
+        /// </summary>
+        public void PressMode() => _modePressedUntil = DateTime.UtcNow.AddSeconds(3);
 
         protected override Packet Answer(Packet request)
         {
@@ -88,7 +99,8 @@ namespace DeviceStandIn
                 leds[led] = BPR_2T_LedGlowStatuses.ActiveConstantly;
             leds[Bpr2TLeds.RxData] = leds[Bpr2TLeds.TxData] = BPR_2T_LedGlowStatuses.ActiveBlinking;
             leds[Bpr2TLeds.Line] = slave != null ? BPR_2T_LedGlowStatuses.ActiveConstantly : BPR_2T_LedGlowStatuses.ActiveBlinking;
-            leds[Bpr2TLeds.Mode] = _mode == 0 ? BPR_2T_LedGlowStatuses.ActiveConstantly : BPR_2T_LedGlowStatuses.ActiveBlinking;
+            leds[Bpr2TLeds.Mode] = DateTime.UtcNow < _modePressedUntil ? BPR_2T_LedGlowStatuses.Off
+                : _mode == 0 ? BPR_2T_LedGlowStatuses.ActiveConstantly : BPR_2T_LedGlowStatuses.ActiveBlinking;
             if (test is BprDebug.OpenTest)
                 leds[Bpr2TLeds.Sensor] = BPR_2T_LedGlowStatuses.Off;
             else if (test is BprDebug.ShortCircuitTest)
@@ -112,7 +124,13 @@ namespace DeviceStandIn
                 LineAndSensor = new LineAndSensor
                 {
                     Leds = slaveLeds,
-                    Amperage = test != null ? Amperages.I40 : slave != null ? Amperages.SemOk : Amperages.Waiting,
+                    Amperage = test != null ? Amperages.I40 : _line.LineCode switch
+                    {
+                        Sensor.LineCodes.Open => Amperages.Waiting,
+                        Sensor.LineCodes.ShortCircuit => Amperages.SemFail,
+                        Sensor.LineCodes.Control => Amperages.SelfcheckMode,
+                        _ => slave != null ? Amperages.SemOk : Amperages.Waiting
+                    },
                     Link = slave != null ? Links.Ok : Links.NoLink,
                     Mode = _mode,
                     SlaveDeviceInfo = slave,
@@ -146,10 +164,10 @@ namespace DeviceStandIn
             Bpr2TLeds.ControlError, Bpr2TLeds.SensorOK, Bpr2TLeds.SensorError, Bpr2TLeds.ShortCircuit
         };
 
-        private readonly StandLine _line;
-        private Bpr2TLeds[] _relays = { Bpr2TLeds.ControlError };
+        private static readonly Bpr2TLeds[] PowerOnRelays = { Bpr2TLeds.ControlError };
 
-        public Sensor.LineCodes LineCode { get; private set; }
+        private readonly StandLine _line;
+        private Bpr2TLeds[] _relays = PowerOnRelays;
 
         public SensorBoardDevice(byte address, StandLine line) : base(address, DeviceTypes.Sensor_CurrentLoop_Debug, false)
         {
@@ -169,9 +187,10 @@ namespace DeviceStandIn
                 case Sensor.EnableCommunication _:
                     _line.Slave = Info;
                     _line.Test = null;
+                    _relays = PowerOnRelays;
                     return null;
                 case Sensor.LineCode code:
-                    LineCode = code.Code;
+                    _line.LineCode = code.Code;
                     return null;
                 case Sensor.GetDigitalInputs _:
                     return new Sensor.DigitalInputs

@@ -184,7 +184,7 @@ CreateSetAndCheckCurrentLoopAmperageTest(8, 0.1),
 
                 new Test("Тест вход КОНТРОЛЬ. Светодиод ПИТ горит, ДАТ - мигает. Ток = 40мА", t =>
                 {
-                    _stand.BPRDebug.SendOneWay<ShortCircuitTest>();
+                    _stand.BPRDebug.SendOneWay<ControlTest>();
 
                     WaitForStatus(new Dictionary<Bpr2TLeds, BPR_2T_LedGlowStatuses>()
                     {

@@ -306,7 +306,11 @@ namespace HUDPClient.ViewModels.Clients.Devices.BPR
                         new LedViewModel(Bpr2TLeds.CpuOverload, LedViewModel.DefaultGreenBrush, LedViewModel.DefaultGrayBrush)
                     }}, new List<LedViewModel>
                     {
-                        new LedViewModel(Bpr2TLeds.Normal, LedViewModel.DefaultGreenBrush, LedViewModel.DefaultGrayBrush)
+                        new LedViewModel(Bpr2TLeds.Normal, LedViewModel.DefaultGreenBrush, LedViewModel.DefaultGrayBrush),
+                        new LedViewModel(Bpr2TLeds.Sensor, LedViewModel.DefaultGreenBrush, LedViewModel.DefaultGrayBrush),
+                        new LedViewModel(Bpr2TLeds.ShortCircuit, LedViewModel.DefaultGreenBrush, LedViewModel.DefaultGrayBrush),
+                        new LedViewModel(Bpr2TLeds.PitLedGlow, LedViewModel.DefaultGreenBrush, LedViewModel.DefaultGrayBrush),
+                        new LedViewModel(Bpr2TLeds.Mode, LedViewModel.DefaultGreenBrush, LedViewModel.DefaultGrayBrush)
                     });
 
             // The slave panel reads the LED states carried in the line-and-sensor block of the
