@@ -66,6 +66,8 @@ namespace DeviceStandIn
     public class Dps9ADevice : StandInDevice
     {
         private const int BlockLength = 500;
+        private const double PulseSample = 2000;
+        private uint _firstSample;
         private uint _frameLength = 4000;
 
         public Dps9ADevice(byte address) : base(address, DeviceTypes.Dps9A, true)
@@ -76,6 +78,7 @@ namespace DeviceStandIn
         {
             if (!(request is Dps9ASetPulseViewWindow window))
                 return base.Answer(request);
+            _firstSample = window.FirstSampleIdx;
             _frameLength = Math.Clamp(window.SamplesCount, 100u, 20000u);
             return new Acknowledge { Result = AcknowledgeResults.Success };
         }
@@ -85,12 +88,12 @@ namespace DeviceStandIn
             if (n % 3 != 0)
                 return;
             const byte channel = 0;
-            var center = _frameLength / 2.0;
-            for (var first = 0u; first < _frameLength; first += BlockLength)
+            var end = _firstSample + _frameLength;
+            for (var first = _firstSample; first < end; first += BlockLength)
             {
-                var values = Enumerable.Range((int)first, (int)Math.Min(BlockLength, _frameLength - first)).Select(i =>
+                var values = Enumerable.Range((int)first, (int)Math.Min(BlockLength, end - first)).Select(i =>
                 {
-                    var envelope = Math.Exp(-Math.Pow((i - center) / (_frameLength / 10.0), 2));
+                    var envelope = Math.Exp(-Math.Pow((i - PulseSample) / 400, 2));
                     var value = 2048 + 1800 * envelope * Math.Sin(2 * Math.PI * i / 40) + Random.Shared.Next(-20, 20);
                     return Math.Clamp(value, 0, 4095);
                 });

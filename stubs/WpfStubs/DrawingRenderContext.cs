@@ -2,15 +2,17 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;
+using System.Windows.Media.Imaging;
 
 namespace OxyPlot.Wpf
 {
     /// <summary>
-    /// Draws OxyPlot's primitives onto a WPF DrawingContext. Ellipse and rectangle lists, line
-    /// segments and images are left to RenderContextBase.
+    /// Draws OxyPlot's primitives onto a WPF DrawingContext. Ellipse and rectangle lists and line
+    /// segments are left to RenderContextBase.
     /// </summary>
     internal class DrawingRenderContext : RenderContextBase
     {
@@ -72,6 +74,15 @@ namespace OxyPlot.Wpf
             }
             var ft = Format(text, fontFamily, fontSize, fontWeight, OxyColors.Black);
             return new OxySize(ft.WidthIncludingTrailingWhitespace, ft.Height);
+        }
+
+        public override void DrawImage(OxyImage source, double srcX, double srcY, double srcWidth, double srcHeight, double destX, double destY, double destWidth, double destHeight, double opacity, bool interpolate)
+        {
+            var bitmap = BitmapFrame.Create(new MemoryStream(source.GetData()), BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
+            var cropped = new CroppedBitmap(bitmap, new Int32Rect((int)srcX, (int)srcY, (int)srcWidth, (int)srcHeight));
+            _dc.PushOpacity(opacity);
+            _dc.DrawImage(cropped, new Rect(destX, destY, destWidth, destHeight));
+            _dc.Pop();
         }
 
         public override bool SetClip(OxyRect rect)

@@ -46,9 +46,9 @@ namespace HUDPClient.Views.Devices {
         }
 
         public DeviceTimeWindow(DeviceViewModel device) {
+            Device = device;
             InitializeComponent();
 
-            Device = device;
             // Polls the device clock every five seconds; the timer raises Elapsed on a thread-pool
             // thread, not the UI thread.
             _updateTimeTimer = new Timer(5000);

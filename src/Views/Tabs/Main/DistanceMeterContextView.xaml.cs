@@ -31,7 +31,7 @@ namespace HUDPClient.Views.Tabs.Main
         public string Path1
         {
             get { return _path1; }
-            set { _path1 = value; }
+            set { _path1 = value; RaisePropertyChanged(nameof(Path1)); }
         }
         public CommonPlotViewModel Plot { get; } = new CommonPlotViewModel();
         #endregion
