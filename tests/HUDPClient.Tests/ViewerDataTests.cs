@@ -18,7 +18,8 @@ namespace HUDPClient.Tests
 {
     /// <summary>
     /// A recording at 1000 Hz: blocks 0 and 1 from T0, a lost run of blocks, blocks 5 and 6 from
-    /// T0 + 1 s, a note inside each part; storage sections in ring order (the later one first).
+    /// T0 + 1.1 s (block 5 stamped 100 ms late, block 6 on time), a note inside each part; storage
+    /// sections in ring order (the later one first).
     /// </summary>
     public sealed class ViewerDataTests : IDisposable
     {
@@ -33,7 +34,7 @@ namespace HUDPClient.Tests
         public ViewerDataTests()
         {
             TestData.WriteStor(_stor, 512,
-                new[] { (Ms(1000), Block(5, 20)), (Ms(1010), Block(6, 30)), (Ms(1015), Note("конец")) },
+                new[] { (Ms(1100), Block(5, 20)), (Ms(1010), Block(6, 30)), (Ms(1115), Note("конец")) },
                 new (DateTime, Packet)[0],
                 new[] { (Ms(0), Block(0, 0)), (Ms(5), Note("начало")), (Ms(10), Block(1, 10)) });
             _file = ProjFileHelper.ConvertAndOpenInTemporaryFolder(_stor, out _)[0];
@@ -82,12 +83,12 @@ namespace HUDPClient.Tests
         public void SectionsMapperClosesTheGapAndMapsBack()
         {
             // Out of order on purpose: the mapper resumes its search from the last section found.
-            foreach (var x in new[] { X(1012), X(3), X(19), X(1000), X(0), X(1019) })
+            foreach (var x in new[] { X(1112), X(3), X(19), X(1100), X(0), X(1119) })
                 Assert.Equal(x, _mapper.ConvertBack(_mapper.Convert(x)));
 
             Assert.Equal(X(3), _mapper.Convert(X(3)));
-            // The second part follows the first one step later instead of 981 steps later.
-            Assert.Equal(X(20), _mapper.Convert(X(1000)));
+            // The second part follows the first one step later instead of 1081 steps later.
+            Assert.Equal(X(20), _mapper.Convert(X(1100)));
             Assert.InRange(_mapper.Convert(X(500)), X(19) + 1, X(20) - 1);
         }
 

@@ -1,7 +1,9 @@
 // Part of the plain replacement for the HUDP library (outside code that no registry serves).
 using System.Collections.Generic;
 using System.Linq;
+using HUDP.Common.Packets.Internal;
 using HUDP.IO.Streams;
+using HUDP.Packets;
 
 namespace HUDP.IO.Files.Proj.Markers
 {
@@ -42,15 +44,16 @@ namespace HUDP.IO.Files.Proj.Markers
 
         /// <summary>
         /// Drops empty points and every point whose values equal those of the last point kept,
-        /// so a repeated status shows only its changes.
+        /// so a repeated status shows only its changes; notes are all kept.
         /// </summary>
         public IEnumerable<Point<decimal, object>> Filter(IEnumerable<Point<decimal, object>> points)
         {
             IList<object> last = null;
+            var isNote = _header.SequenceEqual(HUDPHelper.GetFields(typeof(Note)).Select(f => f.Name));
             foreach (var point in points)
             {
                 var values = (point.Y as ITableMarker)?.GetTableValues();
-                if (values == null || last != null && values.SequenceEqual(last))
+                if (values == null || !isNote && last != null && values.SequenceEqual(last))
                     continue;
                 last = values;
                 yield return point;

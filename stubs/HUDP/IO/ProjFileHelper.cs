@@ -34,7 +34,8 @@ namespace HUDP.IO.Files.Store
 
         /// <summary>
         /// Converts a .stor or .storold file into a .proj in a new folder under the temporary
-        /// folder and opens it; errorString gets the conversion statistics.
+        /// folder and opens it; errorString gets the conversion statistics. A recording with no
+        /// DeviceData gives no file.
         /// </summary>
         public static ProjFile[] ConvertAndOpenInTemporaryFolder(string path, out string errorString)
         {
@@ -44,6 +45,12 @@ namespace HUDP.IO.Files.Store
             {
                 var converter = new Converter();
                 converter.Read(path);
+                if (!converter.GetEntries().Any(e => e is RegularValueStream))
+                {
+                    errorString = converter.Statistics + "\nВ записи нет данных (DeviceData): открывать нечего";
+                    Directory.Delete(folder, true);
+                    return new ProjFile[0];
+                }
                 var file = ProjFile.Create(Path.Combine(folder, Path.GetFileNameWithoutExtension(path) + ".proj"),
                     typeof(DateTime), converter.DetailedInfo, converter.GetEntries());
                 file.TemporaryFolder = folder;
@@ -212,8 +219,8 @@ namespace HUDP.IO.Files.Store
             /// The record time is taken as the time of the block's first sample, so sample i lies
             /// at record time + i * ValueStep. A block continues its channel's section unless the
             /// address's block index jumped (the same index again counts as no jump, for devices
-            /// that number each channel's blocks) or the record time is off from where the section
-            /// would go on by more than max(3 steps, half the block).
+            /// that number each channel's blocks) or the record time is later than where the section
+            /// would go on by more than max(3 steps, half the block); an early record goes on it.
             /// </summary>
             private void AddData(DeviceData data, decimal x)
             {
@@ -238,7 +245,7 @@ namespace HUDP.IO.Files.Store
                     }
 
                     var tolerance = (decimal)Math.Max(3 * step, values.Length * step / 2);
-                    if (channel.SectionCount > 0 && channel.Jumps == jumps && Math.Abs(x - channel.NextX) <= tolerance)
+                    if (channel.SectionCount > 0 && channel.Jumps == jumps && x - channel.NextX <= tolerance)
                         channel.Stream.Add(values);
                     else
                     {
