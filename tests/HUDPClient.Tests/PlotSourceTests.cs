@@ -25,13 +25,14 @@ namespace HUDPClient.Tests
             var source = new DataSource(first.Index, first.ValueStep, 2, 7, _plot, _line);
 
             source.HandlePacket(first);
-            // Block 6 was lost; block 7 holds 4 bytes, so x moves on 4 steps past the NaN at x 4.
+            // Block 6 was lost; it held 2 samples as block 7 does, so x moves on 2 steps past the
+            // NaN at x 4.
             source.HandlePacket(TestData.Block(7, 1, 4, 6));
             source.PrepareToRender();
 
-            // Drawn before the shift: (0,1) (2,3) (2,0) (4,2) (4,NaN) (8,4) (10,6); the newest goes
+            // Drawn before the shift: (0,1) (2,3) (2,0) (4,2) (4,NaN) (6,4) (8,6); the newest goes
             // to 0 and what lies more than 7 before it is dropped.
-            Assert.Equal(new[] { (-6.0, 2.0), (-6, double.NaN), (-2, 4), (0, 6) }, Xy(_line.Points));
+            Assert.Equal(new[] { (-6.0, 3.0), (-6, 0), (-4, 2), (-4, double.NaN), (-2, 4), (0, 6) }, Xy(_line.Points));
         }
 
         [Fact]

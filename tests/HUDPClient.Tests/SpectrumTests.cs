@@ -57,6 +57,10 @@ namespace HUDPClient.Tests
             Assert.Equal(-5, provider.Offset);
             Assert.Equal(2, data.GetLength(0));
             Assert.All(data.Cast<double>(), v => Assert.Equal(0, v, 9));
+
+            // No samples at all: no spectrum, and the offset stays.
+            Assert.Null(provider.Handle(new List<double>()));
+            Assert.Equal(-5, provider.Offset);
         }
 
         [Fact]

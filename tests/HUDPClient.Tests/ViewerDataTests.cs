@@ -77,6 +77,8 @@ namespace HUDPClient.Tests
             var rows = _notes.Table.Rows.Cast<DataRow>().ToList();
             Assert.Equal(new object[] { "начало", "конец" }, rows.Select(r => r["Data"]));
             Assert.Equal(new[] { X(5), X(35) }, rows.Select(r => (decimal)r["Point X"]));
+            // The time shown is the note's own, not its place on the chart.
+            Assert.Equal(Ms(1115).ToLocalTime().ToString("yyyy.MM.dd HH:mm:ss"), rows[1]["X"]);
         }
 
         [Fact]

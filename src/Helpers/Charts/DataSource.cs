@@ -65,9 +65,9 @@ namespace HUDPClient.Helpers.Charts
             // contiguous.
             if (!((ushort)(_prevPacketIdx + 1) == dd.Index))
             {//если пропуск в индексах пакетов
-                // The gap width is taken to be the length of the arriving packet, not the number
-                // of packets that were lost.
-                HandleGap(dd.Data.Length);
+                // The gap width is the samples of the lost packets, each taken to be as long as
+                // the arriving one.
+                HandleGap(dd.DoubleData.Length * (ushort)(dd.Index - _prevPacketIdx - 1));
             }
             _prevPacketIdx = dd.Index;
             //Обработка точек

@@ -72,9 +72,10 @@ namespace HUDPClient.ViewModels.IO
                 var r = newTable[i];
                 var dataRow = newtable.NewRow();
                 dataRow[0] = i + 1;
-                // X holds ticks for TimeSpan streams and a DateTime.FromBinary value otherwise;
-                // both are cast to Int64 first.
-                dataRow[1] = XType == typeof(TimeSpan) ? TimeSpan.FromTicks((Int64)r.X).ToString("d\\.hh\\:mm\\:ss") : DateTime.FromBinary((Int64)r.X).ToString("yyyy.MM.dd HH:mm:ss");
+                // The file's X, mapped back from the chart, holds ticks for TimeSpan streams and a
+                // DateTime.FromBinary value otherwise; both are cast to Int64 first.
+                var x = (Int64)Mapper.ConvertBack(r.X);
+                dataRow[1] = XType == typeof(TimeSpan) ? TimeSpan.FromTicks(x).ToString("d\\.hh\\:mm\\:ss") : DateTime.FromBinary(x).ToString("yyyy.MM.dd HH:mm:ss");
                 for (int j = 0; j < r.Y.Count; j++)
                     dataRow[j + 2] = FriendlyInfoHelper.GetFriendlyInfo(r.Y[j]);
                 newtable.Rows.Add(dataRow);

@@ -148,7 +148,7 @@ namespace HUDPClient.ViewModels.IO
 
         /// <summary>
         /// Applies the mapper to every stream and recomputes the file range from non-empty streams
-        /// only; if every stream is empty, Min throws.
+        /// only; if every stream is empty, the range is 0..0.
         /// </summary>
         public void SetMapper(XMapperType mapperType, Boolean forceUpdate)
         {
@@ -157,8 +157,8 @@ namespace HUDPClient.ViewModels.IO
 
             foreach (PointStreamViewModel stream in PointStreams)
                 stream.SetMapper(_mappers[_xMapperType]);
-            XMin = PointStreams.Where(s => s.Length > 0).Min(s => s.XMin);
-            XMax = PointStreams.Where(s => s.Length > 0).Max(s => s.XMax);
+            XMin = PointStreams.Where(s => s.Length > 0).Select(s => s.XMin).DefaultIfEmpty().Min();
+            XMax = PointStreams.Where(s => s.Length > 0).Select(s => s.XMax).DefaultIfEmpty().Max();
         }
 
         public void Close()

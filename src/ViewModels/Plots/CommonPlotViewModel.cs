@@ -285,18 +285,21 @@ namespace HUDPClient.ViewModels.Plots
             if (_DataSources.ContainsKey(newDs.Id))
                 throw new InvalidOperationException();
 
-            var index = 0;
-
-            // Counts the keys smaller than the new id, giving its position in both the sorted
-            // dictionary and the Series list.
-            foreach (var item in _DataSources)
+            lock (SyncRoot)
             {
-                if (item.Key.CompareTo(newDs.Id) < 0) index++;
-                else break;
-            }
+                var index = 0;
 
-            Series.Insert(index, newDs.Line);
-            _DataSources.Add(newDs.Id, newDs);
+                // Counts the keys smaller than the new id, giving its position in both the sorted
+                // dictionary and the Series list.
+                foreach (var item in _DataSources)
+                {
+                    if (item.Key.CompareTo(newDs.Id) < 0) index++;
+                    else break;
+                }
+
+                Series.Insert(index, newDs.Line);
+                _DataSources.Add(newDs.Id, newDs);
+            }
 
             // The observable collection is bound to the UI and must change on the dispatcher
             // thread; calls from other threads are marshalled synchronously.

@@ -31,7 +31,10 @@ namespace HUDPClient.ViewModels.Plots
             // and 5 at 88%; the height is fixed when added and does not follow later zooming.
             var offsetY = Plot.DefaultYAxis.ActualMinimum + (Plot.DefaultYAxis.ActualMaximum - Plot.DefaultYAxis.ActualMinimum) * (1 - 0.02 * (_markerIndex + 1));
             // The value is stored as the point's tag, not as a coordinate.
-            _scatterSeries.Points.Add(new ScatterPoint(x, offsetY, 4, double.NaN, value));
+            lock (Plot.SyncRoot)
+            {
+                _scatterSeries.Points.Add(new ScatterPoint(x, offsetY, 4, double.NaN, value));
+            }
         }
 
         public override void PrepareToRender()

@@ -406,6 +406,7 @@ CreateSetAndCheckCurrentLoopAmperageTest(8, 0.1),
 
         double _current6mA;
         double _current18mA;
+        Task _run;
 
         RelayCommand _startCommand;
         public ICommand StartCommand =>
@@ -413,16 +414,19 @@ CreateSetAndCheckCurrentLoopAmperageTest(8, 0.1),
 
         /// <summary>
         /// Every step is reset first, then all of them run in order on a background task so the UI
-        /// stays responsive.
+        /// stays responsive. A press while a run is going on is ignored.
         /// </summary>
         void Start(object parameter)
         {
+            if (_run != null && !_run.IsCompleted)
+                return;
+
             foreach (var t in Tests)
             {
                 t.Reset();
             }
 
-            Task.Factory.StartNew(() =>
+            _run = Task.Factory.StartNew(() =>
             {
                 foreach (var t in Tests)
                 {

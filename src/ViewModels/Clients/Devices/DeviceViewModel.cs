@@ -258,15 +258,14 @@ namespace HUDPClient.ViewModels.Clients.Devices
                         ushort n = 0;
                         byte[] block = new byte[64];
 
-                        // Only whole 64-byte blocks are sent; for a 1000-byte file count is 15 and
-                        // the trailing 40 bytes are never read or sent.
-                        int count = (int)(file.Length / block.Length);
+                        // A trailing part block is sent too; for a 1000-byte file count is 16 and
+                        // the last block holds 40 bytes of the file padded with zeros.
+                        int count = (int)((file.Length + block.Length - 1) / block.Length);
 
                         for (int i = 0; i < count; i++)
                         {
-                            // The return value of Read is not checked, so the block is assumed to
-                            // be filled completely on each pass.
-                            file.Read(block, 0, block.Length);
+                            int read = file.Read(block, 0, block.Length);
+                            System.Array.Clear(block, read, block.Length - read);
 
                             int j = 0;
                             // Each block gets up to `attempts` tries. A try succeeds only when the

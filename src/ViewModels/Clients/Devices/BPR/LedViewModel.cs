@@ -65,6 +65,7 @@ namespace HUDPClient.ViewModels.Clients.Devices.BPR
                         Brush = _activeBrush;
                         break;
                     case BPR_2T_LedGlowStatuses.Disabled:
+                    case BPR_2T_LedGlowStatuses.Undefined:
                         Brush = _inactiveBrush;
                         break;
                 }

@@ -357,14 +357,21 @@ namespace HUDPClient.ViewModels.Clients.Devices.Common
             AllUpdateInfos.Clear();
             Task.Factory.StartNew(() =>
             {
-                foreach (var info in Model.GetAllUpdateInfos())
+                try
                 {
-                    // Each item is added on the UI thread because AllUpdateInfos is bound to the
-                    // view.
-                    Dispatcher.BeginInvoke(new Action(() =>
+                    foreach (var info in Model.GetAllUpdateInfos())
                     {
-                        AllUpdateInfos.Add(new UpdateCellViewModel(this, info));
-                    }));
+                        // Each item is added on the UI thread because AllUpdateInfos is bound to
+                        // the view.
+                        Dispatcher.BeginInvoke(new Action(() =>
+                        {
+                            AllUpdateInfos.Add(new UpdateCellViewModel(this, info));
+                        }));
+                    }
+                }
+                catch (Exception e)
+                {
+                    MessageBoxHelper.ShowErrorAsync(e, "Ошибка");
                 }
                 CanRead = true;
             });
@@ -400,8 +407,9 @@ namespace HUDPClient.ViewModels.Clients.Devices.Common
                         offset += (uint) data.Length;
                     }
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
+                    MessageBoxHelper.ShowErrorAsync(e, "Ошибка");
                 }
                 // Reached even after an exception, so the view is always re-enabled.
                 CanRead = true;

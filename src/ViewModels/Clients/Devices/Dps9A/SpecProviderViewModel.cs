@@ -282,8 +282,8 @@ namespace HUDPClient.ViewModels.Clients.Devices.Dps9A
         public double[,] Handle(List<double> data)
         {
             // The offset becomes the negated mean of all samples, with NaN counted as zero but
-            // still included in the count.
-            if (IsAutoOffset)
+            // still included in the count. An empty list leaves the offset as it is.
+            if (IsAutoOffset && data.Count > 0)
                 Offset = - data.Average(d => double.IsNaN(d) ? 0 : d);
 
             //process
