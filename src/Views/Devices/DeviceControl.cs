@@ -8,7 +8,7 @@ using HUDPClient.ViewModels.Clients.Devices;
 namespace HUDPClient.Views.Devices {
     /// <summary>
     /// Base for device views: whenever the DataContext becomes a DeviceViewModel, it subscribes the
-    /// view to that device's async packets.
+    /// view to that device's async packets instead of the previous device's.
     /// </summary>
     public class DeviceControl : UserControl, INotifyPropertyChanged {
         protected DeviceViewModel Device;
@@ -23,6 +23,10 @@ namespace HUDPClient.Views.Devices {
             // stays in place.
             if (device == null) {
                 return;
+            }
+
+            if (Device != null) {
+                Device.AsyncPacketReceived -= Device_AsyncPacketReceived;
             }
 
             Device = device;

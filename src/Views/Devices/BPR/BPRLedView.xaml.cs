@@ -24,19 +24,22 @@ namespace HUDPClient.Views.Devices.BPR
         #region Event handlers
 
         /// <summary>
-        /// Runs from the LedStatus property callback. The status is copied under the lock so that
-        /// Blink, which runs on the timer thread, sees a consistent value. GreenIsOn and Off get a
-        /// fixed brush here. Every other state keeps its brush until Blink changes it.
+        /// Runs from the LedStatus property callback. The active brush is read here on the UI
+        /// thread, outside the lock, before any status can make Blink need it. The status is
+        /// copied under the lock so that Blink, which runs on the timer thread, sees a consistent
+        /// value. GreenIsOn and Off get a fixed brush here. Every other state keeps its brush until
+        /// Blink changes it.
         /// </summary>
         public void OnLedStatusChanged()
         {
+            var activeBrush = _ActiveBrush;
             lock (_syncRoot)
             {
                 _ledStatus = LedStatus;
                 switch (LedStatus)
                 {
                     case BPR_2T_LedGlowStatuses.GreenIsOn:
-                        LedBrush = _ActiveBrush;
+                        LedBrush = activeBrush;
                         break;
                     case BPR_2T_LedGlowStatuses.Off:
                         LedBrush = DefaultBrush;
@@ -82,9 +85,9 @@ namespace HUDPClient.Views.Devices.BPR
         }
 
         /// <summary>
-        /// Reads ActiveBrush through the Dispatcher because Blink calls this from the timer thread,
-        /// and a dependency property can only be read on its owner thread. The first non-null value
-        /// is cached, so later changes to ActiveBrush are not picked up.
+        /// Reads ActiveBrush through the Dispatcher, since a dependency property can only be read on
+        /// its owner thread. The first non-null value is cached, so later changes to ActiveBrush
+        /// are not picked up; OnLedStatusChanged fills the cache before Blink reads it.
         /// </summary>
         private Brush _ActiveBrush
         {

@@ -54,11 +54,13 @@ namespace HUDPClient.Views.Devices.DPS9A
 
         /// <summary>
         /// The handler is attached before InitializeComponent so a DataContext set during loading
-        /// is not missed.
+        /// is not missed. The view leaves the device's packets while it is unloaded.
         /// </summary>
         public DebugView1()
         {
             DataContextChanged += DebugView1_DataContextChanged;
+            Loaded += (sender, e) => { if (_device != null) OnDeviceAttached(); };
+            Unloaded += (sender, e) => { if (_device != null) _device.AsyncPacketReceived -= Device_AsyncPacketReceived; };
             InitializeComponent();
         }
         private void DebugView1_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
@@ -66,6 +68,8 @@ namespace HUDPClient.Views.Devices.DPS9A
             var deviceModel = DataContext as DeviceViewModel;
             if (deviceModel != null)
             {
+                if (_device != null)
+                    _device.AsyncPacketReceived -= Device_AsyncPacketReceived;
                 _device = deviceModel;
                 OnDeviceAttached();
             }

@@ -87,6 +87,11 @@ namespace HUDPClient.Views.Devices.DPS9A
             var deviceViewModel = DataContext as DeviceViewModel;
             if (deviceViewModel != null)
             {
+                if (Device != null)
+                {
+                    Device.UnderlyingClient.StateChanged -= UnderlyingClient_StateChanged;
+                    Device.AsyncPacketReceived -= Device_AsyncPacketReceived;
+                }
                 Device = deviceViewModel;
                 OnDeviceAttached();
             }
@@ -217,8 +222,8 @@ namespace HUDPClient.Views.Devices.DPS9A
 
         private void OnDeviceAttached()
         {
-            // The StateChanged handler is added on every attach and never removed, unlike the
-            // packet handler, which is removed first so it is never registered twice.
+            // The handlers of a device attached before were removed when the DataContext changed;
+            // the packet handler is also removed first so it is never registered twice.
             Device.UnderlyingClient.StateChanged += UnderlyingClient_StateChanged;
 
             Device.AsyncPacketReceived -= Device_AsyncPacketReceived;
@@ -303,8 +308,10 @@ namespace HUDPClient.Views.Devices.DPS9A
                 FrameProvider.Handle(_values);
                 _values.Clear();
             }
-            else if (_expectedIdx < devicedata.FirstValueIndex)
-                _values.Add(Double.NaN);
+            else
+                // Each lost sample gets a NaN, so the gathered samples keep their indices.
+                for (var i = _expectedIdx; i < devicedata.FirstValueIndex; i++)
+                    _values.Add(Double.NaN);
 
 
             _expectedIdx = devicedata.FirstValueIndex;

@@ -40,6 +40,10 @@ namespace HUDPClient.Views.Devices.SKG
                 return;
             }
 
+            if (e.OldValue is DeviceViewModel oldDevice) {
+                oldDevice.AsyncPacketReceived -= Device_AsyncPacketReceived;
+            }
+
             // Removing before adding leaves exactly one subscription per device even if the same
             // device is assigned again.
             device.AsyncPacketReceived -= Device_AsyncPacketReceived;

@@ -32,6 +32,8 @@ namespace HUDPClient.Views.Devices.SKG
             {
                 // Every non-device DataContext is ignored, so Device keeps the last attached
                 // model.
+                if (Device != null)
+                    Device.AsyncPacketReceived -= Device_AsyncPacketReceived;
                 Device = deviceModel;
                 OnDeviceAttached();
             }

@@ -62,10 +62,13 @@ namespace HUDPClient.Views.Tabs.Main
 
         protected override void OnClientPropertyChanged()
         {
-            // Assumes the main device is a DistanceMeterViewModel; the cast throws otherwise. Each
-            // client change adds another subscription and never removes the previous one.
-            _distanceMeter = (DistanceMeterViewModel)Client.MainDevice;
-            _distanceMeter.ChannelsUpdatedEvent += _distanceMeter_ChannelsUpdatedEvent;
+            // Assumes the main device is a DistanceMeterViewModel; the cast throws otherwise. The
+            // previous device's subscription is removed; a null client leaves none.
+            if (_distanceMeter != null)
+                _distanceMeter.ChannelsUpdatedEvent -= _distanceMeter_ChannelsUpdatedEvent;
+            _distanceMeter = (DistanceMeterViewModel)Client?.MainDevice;
+            if (_distanceMeter != null)
+                _distanceMeter.ChannelsUpdatedEvent += _distanceMeter_ChannelsUpdatedEvent;
         }
 
         private void _distanceMeter_ChannelsUpdatedEvent(object sender, EventArgs e)
@@ -94,7 +97,8 @@ namespace HUDPClient.Views.Tabs.Main
         /// Appends to a CSV named by today's date in Path1, in code page 1251. Each click adds a
         /// header row named after TextBox1 (or the date when empty), six channel rows (indices
         /// 0..5, so at least six channels must exist), U1res, U2res and Dist0. The append-mode
-        /// writer creates the file if it is missing, so both branches write the same content.
+        /// writer creates the file if it is missing, so both branches write the same content. A
+        /// failure is shown instead of the success message.
         /// </summary>
         public void ButtronWrClick(object Sender, RoutedEventArgs e)
         {
@@ -118,7 +122,7 @@ namespace HUDPClient.Views.Tabs.Main
                 if (!File.Exists(path1))
                 {
                     
-                    StreamWriter sw = new StreamWriter(path1, true, Encoding.GetEncoding(1251));
+                    using StreamWriter sw = new StreamWriter(path1, true, Encoding.GetEncoding(1251));
 
                     sw.WriteLine("{0};Амплитуда;Фаза;Фаза(отн)", name);
                     for (int i = 0; i <= 5; i++)
@@ -135,7 +139,7 @@ namespace HUDPClient.Views.Tabs.Main
                 {
                     
 
-                    StreamWriter sw = new StreamWriter(path1, true, Encoding.GetEncoding(1251));
+                    using StreamWriter sw = new StreamWriter(path1, true, Encoding.GetEncoding(1251));
                     sw.WriteLine("{0};Амплитуда;Фаза;Фаза(отн)", name);
                     for (int i = 0; i <= 5; i++)
                     {
@@ -154,11 +158,11 @@ namespace HUDPClient.Views.Tabs.Main
             catch (Exception ex)
             {
                 Console.WriteLine(ex.ToString());
-             
+                System.Windows.MessageBox.Show(ex.Message, "Ошибка");
+                return;
             }
 
            
-            // Shown even when writing failed, since the exception is only printed to the console.
             System.Windows.MessageBox.Show("Действие выполнено");
 
         }

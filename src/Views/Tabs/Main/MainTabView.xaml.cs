@@ -55,8 +55,7 @@ namespace HUDPClient.Views.Tabs.Main
         private RelayCommand _clearLogCommand;
         private BPRViewModel _bprDevice;
         /// <summary>
-        /// Shown in the UI, but ConnectTcp reads the host from settings directly, so edits here do
-        /// not change the connection target.
+        /// Shown in the UI and used by ConnectTcp; it starts from the settings.
         /// </summary>
         private string _tcpHost = Settings.Default.RemoteTcpHost;
         private readonly ObservableCollection<string> _serialPorts = new ObservableCollection<string>();
@@ -281,6 +280,7 @@ namespace HUDPClient.Views.Tabs.Main
                     // configured format plus the configured extension, so two connects within one
                     // time step of that format would map to the same file.
                     Directory.CreateDirectory("Logs");
+                    _logFileStream?.Close();
                     _logFileStream = File.Create($"Logs/{DateTime.Now.ToString(Settings.Default.DefaultDateTimeFormat)}" +
                                                  $"{Settings.Default.BinaryFileExtension}");
                     break;
@@ -301,11 +301,13 @@ namespace HUDPClient.Views.Tabs.Main
         }
 
         /// <summary>
-        /// Persists the port only; Settings.Save is not called here.
+        /// Persists the port only; Settings.Save is not called here. An open binary log is closed.
         /// </summary>
         public void Unload()
         {
             Settings.Default.LastSelectedSerialPort = SelectedSerialPort;
+            _logFileStream?.Close();
+            _logFileStream = null;
         }
 
         #region ConnectCommand
@@ -317,13 +319,12 @@ namespace HUDPClient.Views.Tabs.Main
 
             try
             {
-                // Connection errors are swallowed here; the outcome is reported only through
-                // StateChanged.
+                // The state goes through StateChanged; a connection error is added to the log.
                 Client.Connect(SelectedSerialPort);
             }
-            catch (Exception)
+            catch (Exception e)
             {
-
+                Log(e.Message, Brushes.DarkRed);
             }
         }
 
@@ -343,11 +344,11 @@ namespace HUDPClient.Views.Tabs.Main
 
             try
             {
-                Client.ConnectTcp(Settings.Default.RemoteTcpHost, Settings.Default.RemoteTcpPort);
+                Client.ConnectTcp(TcpHost, Settings.Default.RemoteTcpPort);
             }
-            catch (Exception)
+            catch (Exception e)
             {
-
+                Log(e.Message, Brushes.DarkRed);
             }
         }
 
@@ -419,9 +420,9 @@ namespace HUDPClient.Views.Tabs.Main
         {
             var text = "RX< ";
 
-            // The first 8 bytes are shown byte-reversed as the id, the rest as spaced hex. The
-            // buffer must hold at least 8 bytes or BlockCopy throws.
-            var idArr = new byte[8];
+            // The first 8 bytes (all of a shorter buffer) are shown byte-reversed as the id, the
+            // rest as spaced hex.
+            var idArr = new byte[Math.Min(8, buffer.Length)];
             Buffer.BlockCopy(buffer, 0, idArr, 0, idArr.Length);
 
             text += ByteArrayToString(idArr.Reverse().ToArray(), null, 0, idArr.Length) + " ";

@@ -99,6 +99,7 @@ namespace HUDPClient.Views.Tabs.Viewer
 
         protected virtual void OnSelectedPointXChanged(decimal x)
         {
+            SelectedPointX = x;
             SelectedPointXChanged?.Invoke(this, x);
         }
 

@@ -305,24 +305,29 @@ namespace HUDPClient.Views.Tabs.Viewer
                         Plot.XAxis.LabelFormatter = d => d.ToString(CultureInfo.InvariantCulture);
                     }
 
-                    // This is reassigned now that Files is filled, so the saved seconds are
-                    // converted to ticks when the file's X type is time.
-                    XMaxRange = Properties.Settings.Default.ViewerTab_XRangeNew;
-                    //подписка на события
-                    foreach (var file in Files)
+                    // The rest runs on the UI thread, where panning, zooming and unloading also
+                    // read Files and refill the series.
+                    Dispatcher.Invoke(new Action(() =>
                     {
-                        foreach (var pointStream in file.PointStreams)
+                        // This is reassigned now that Files is filled, so the saved seconds are
+                        // converted to ticks when the file's X type is time.
+                        XMaxRange = Properties.Settings.Default.ViewerTab_XRangeNew;
+                        //подписка на события
+                        foreach (var file in Files)
                         {
-                            // Handlers are attached after the view models exist. A change to
-                            // IsVisible redraws only that stream.
-                            pointStream.PropertyChanged += Ds_PropertyChanged;
+                            foreach (var pointStream in file.PointStreams)
+                            {
+                                // Handlers are attached after the view models exist. A change to
+                                // IsVisible redraws only that stream.
+                                pointStream.PropertyChanged += Ds_PropertyChanged;
+                            }
                         }
-                    }
-                    // This call sets the absolute X range from the data bounds of the loaded
-                    // files.
-                    SetXMapper(_xMapperType);
+                        // This call sets the absolute X range from the data bounds of the loaded
+                        // files.
+                        SetXMapper(_xMapperType);
 
-                    UpdateData(true, true);
+                        UpdateData(true, true);
+                    }));
                 }
                 catch (Exception e)
                 {
