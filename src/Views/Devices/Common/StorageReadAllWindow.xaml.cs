@@ -31,7 +31,7 @@ namespace HUDPClient.Views.Devices.Common
         private void Button_Click_1(object sender, RoutedEventArgs e)
         {
             Close();
-            Storage.SyncFileWithSotrageCommand.Execute(null);
+            Storage.SyncFileWithStorageCommand.Execute(null);
         }
     }
 }

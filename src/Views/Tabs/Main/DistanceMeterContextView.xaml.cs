@@ -100,7 +100,7 @@ namespace HUDPClient.Views.Tabs.Main
         /// writer creates the file if it is missing, so both branches write the same content. A
         /// failure is shown instead of the success message.
         /// </summary>
-        public void ButtronWrClick(object Sender, RoutedEventArgs e)
+        public void ButtonWriteClick(object Sender, RoutedEventArgs e)
         {
             
             string path1 = "";

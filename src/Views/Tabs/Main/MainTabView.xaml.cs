@@ -474,7 +474,7 @@ namespace HUDPClient.Views.Tabs.Main
         /// gives "0201". A non-empty delimiter is also appended after the last byte. colNum of -1, the
         /// only value callers pass, keeps all bytes on one row.
         /// </summary>
-        public static string ByteArrayToString(byte[] ba, string delimeter = null, int offset = -1, int length = -1, bool reverse = false, int colNum = -1)
+        public static string ByteArrayToString(byte[] ba, string delimiter = null, int offset = -1, int length = -1, bool reverse = false, int colNum = -1)
         {
             if (offset == -1)
                 offset = 0;
@@ -490,8 +490,8 @@ namespace HUDPClient.Views.Tabs.Main
                 {
                     hex.AppendFormat("{0:X2}", ba[i]);
 
-                    if (!string.IsNullOrEmpty(delimeter))
-                        hex.Append(delimeter);
+                    if (!string.IsNullOrEmpty(delimiter))
+                        hex.Append(delimiter);
                 }
             }
             else
@@ -500,8 +500,8 @@ namespace HUDPClient.Views.Tabs.Main
                 {
                     hex.AppendFormat("{0:X2}", ba[i]);
 
-                    if (!string.IsNullOrEmpty(delimeter))
-                        hex.Append(delimeter);
+                    if (!string.IsNullOrEmpty(delimiter))
+                        hex.Append(delimiter);
                 }
             }
 

@@ -34,7 +34,7 @@ namespace HUDPClient.ViewModels.Clients.Devices.Common
         /// One hex row holds 16 bytes; LogStorageData splits every chunk on this boundary.
         /// </summary>
         private const int RowSize = 16;
-        private const int BLockSize = 2 * RowSize;
+        private const int BlockSize = 2 * RowSize;
         private uint _byteOffset;
         private Info _storageInfo;
         private uint _length = 1;
@@ -633,15 +633,15 @@ namespace HUDPClient.ViewModels.Clients.Devices.Common
 
 
 
-                private RelayCommand _syncFileWithSotrageCommand;
-                public ICommand SyncFileWithSotrageCommand
+                private RelayCommand _syncFileWithStorageCommand;
+                public ICommand SyncFileWithStorageCommand
                 {
                     get
                     {
-                        return _syncFileWithSotrageCommand ?? (_syncFileWithSotrageCommand = new RelayCommand(SyncFileWithSotrage));
+                        return _syncFileWithStorageCommand ?? (_syncFileWithStorageCommand = new RelayCommand(SyncFileWithStorage));
                     }
                 }
-                void SyncFileWithSotrage(object parameter)
+                void SyncFileWithStorage(object parameter)
                 {
                 
 

@@ -14,15 +14,15 @@ namespace HUDPClient.ViewModels.Clients.Devices.Common
         /// </summary>
         private const int NumberOfAttempts = 3;
 
-        private StorageViewModel _sotrage;
+        private StorageViewModel _storage;
         private RelayCommand _uploadUpdateCommand;
 
 
         public UpdateInfo Info { get; }
 
-        public UpdateCellViewModel(StorageViewModel sotrage, UpdateInfo info)
+        public UpdateCellViewModel(StorageViewModel storage, UpdateInfo info)
         {
-            _sotrage = sotrage;
+            _storage = storage;
             Info = info;
         }
 
@@ -35,7 +35,7 @@ namespace HUDPClient.ViewModels.Clients.Devices.Common
                 return;
             // Reading is turned off for the whole upload and turned back on after success or
             // failure.
-            _sotrage.CanRead = false;
+            _storage.CanRead = false;
             // The upload runs off the UI thread; the file dialog has already finished on it.
             Task.Factory.StartNew(() =>
             {
@@ -43,7 +43,7 @@ namespace HUDPClient.ViewModels.Clients.Devices.Common
                 {
                     // The callback asks the user whether to resume from the last block after the
                     // retries run out; Yes continues.
-                    _sotrage.UploadUpdate(dlg.FileName, Info.Number, NumberOfAttempts,
+                    _storage.UploadUpdate(dlg.FileName, Info.Number, NumberOfAttempts,
                         () => MessageBoxHelper.Show($"Не получен нужный ответ (число попыток: {NumberOfAttempts}). Продолжить обновление с последнего блока?", "Ошибка", MessageBoxButton.YesNo, MessageBoxImage.Question) ==
                         MessageBoxResult.Yes);
                 }
@@ -52,7 +52,7 @@ namespace HUDPClient.ViewModels.Clients.Devices.Common
                     // Any exception is reported, and reading is still re-enabled below.
                     MessageBoxHelper.ShowErrorAsync(ex, "Ошибка обновления");
                 }
-                _sotrage.CanRead = true;
+                _storage.CanRead = true;
             });
         }
     }
