@@ -109,21 +109,21 @@ namespace HUDPClient.Helpers.Charts
         {
             if (_group.Count >= 2)
             {//если в группе больше 1 точки
-                var minX = double.MaxValue;
-                var maxX = double.MinValue;
+                var minY = double.MaxValue;
+                var maxY = double.MinValue;
                 //найдём минимум и максимум
                 foreach (var val in _group)
                 {
-                    if (minX > val)
-                        minX = val;
-                    if (maxX < val)
-                        maxX = val;
+                    if (minY > val)
+                        minY = val;
+                    if (maxY < val)
+                        maxY = val;
                 }
                 //и добавляем их в точки для отображения
-                Add(_currentPointX, minX);
+                Add(_currentPointX, minY);
                 // With pointsInGroup 4 and step 0.5, the min is drawn at x and the max at x + 2.
                 // The min/max order in time is not kept.
-                Add(_currentPointX + _pointXStep * _group.Count, maxX);
+                Add(_currentPointX + _pointXStep * _group.Count, maxY);
             }
             else if (_group.Count == 1)
             {//если в группе 1 точка, добавляем её
@@ -156,7 +156,7 @@ namespace HUDPClient.Helpers.Charts
             lock (_plotModel.SyncRoot)
             {
                 //Найдём сколько старых точек нужно удалить
-                var pointsToRemoveIdx = 0;
+                var pointsToRemoveCount = 0;
                 _lineSeries.Points.Clear();
                 foreach (var point in _points)
                 {
@@ -166,10 +166,10 @@ namespace HUDPClient.Helpers.Charts
                     if (x >= -_xRange)
                         _lineSeries.Points.Add(new DataPoint(x, point.Y));
                     else
-                        pointsToRemoveIdx++;
+                        pointsToRemoveCount++;
                 }
-                if (pointsToRemoveIdx > 0)
-                    _points.RemoveRange(0, pointsToRemoveIdx);
+                if (pointsToRemoveCount > 0)
+                    _points.RemoveRange(0, pointsToRemoveCount);
             }
         }
     }

@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Media;
 
-using ApplicationStatuses = HUDP.Common.Packets.Statuses.BPR_2T_LedGlowStatuses;
+using LedGlowStatuses = HUDP.Common.Packets.Statuses.BPR_2T_LedGlowStatuses;
 
 namespace HUDPClient.ViewModels.Converters
 {
@@ -15,7 +15,7 @@ namespace HUDPClient.ViewModels.Converters
         /// </summary>
         public Object Convert(Object value, Type targetType, Object parameter, CultureInfo culture)
         {
-            return value != null && (ApplicationStatuses)value == ApplicationStatuses.ApplicationStatusOn
+            return value != null && (LedGlowStatuses)value == LedGlowStatuses.ApplicationStatusOn
                 ? Brushes.LightGray
                 : Brushes.DarkRed;
         }

@@ -11,7 +11,7 @@ namespace HUDPClient.ViewModels.Converters
         /// Gives the 1-based row number of the item inside its ListView, for use as a row-number
         /// column.
         /// </summary>
-        public Object Convert(Object value, Type TargetType, Object parameter, CultureInfo culture)
+        public Object Convert(Object value, Type targetType, Object parameter, CultureInfo culture)
         {
             ListViewItem item = (ListViewItem)value;
             // Casts assume the value is a ListViewItem hosted in a ListView; anything else throws.

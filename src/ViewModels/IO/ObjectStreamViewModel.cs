@@ -46,15 +46,14 @@ namespace HUDPClient.ViewModels.IO
                 p = ((IFilterableMarker)p[0].Y).Filter(p).ToArray();
             }
 
-            var newTable = p.Select(p1 => new Point<decimal, IList<object>>(p1.X, ((ITableMarker)p1.Y).GetTableValues())).ToList();
+            var rows = p.Select(p1 => new Point<decimal, IList<object>>(p1.X, ((ITableMarker)p1.Y).GetTableValues())).ToList();
             // An empty read leaves the existing table unchanged instead of clearing it.
-            if (newTable == null || !newTable.Any())
+            if (rows == null || !rows.Any())
                 return;
 
-            var rowType = p.First().Y;
             // The column headers come from the first row, so all rows are assumed to share its
             // layout.
-            var ptm = (ITableMarker)rowType;
+            var ptm = (ITableMarker)p.First().Y;
 
             var newtable = new System.Data.DataTable();
 
@@ -67,9 +66,9 @@ namespace HUDPClient.ViewModels.IO
 
             newtable.Columns.Add(new DataColumn("Point X", typeof(decimal)));
 
-            for (var i = 0; i < newTable.Count; i++)
+            for (var i = 0; i < rows.Count; i++)
             {
-                var r = newTable[i];
+                var r = rows[i];
                 var dataRow = newtable.NewRow();
                 dataRow[0] = i + 1;
                 // The file's X, mapped back from the chart, holds ticks for TimeSpan streams and a

@@ -140,15 +140,15 @@ namespace HUDPClient.ViewModels.Plots
         int _idx;
         private void CommonPlotViewModel_Updated(object sender, EventArgs e)
         {
-            var true_e = new ViewportChangedEventArgs();
+            var args = new ViewportChangedEventArgs();
 
             // Exact equality is intended here: any change of the actual range, however small,
             // counts as a move.
             if (_xMin != XMin || _xMax != XMax)
-                true_e.XAxisChanged = true;
+                args.XAxisChanged = true;
 
             if (_yMin != YMin || _yMax != YMax)
-                true_e.YAxisChanged = true;
+                args.YAxisChanged = true;
 
             // Stored before the early return so the next update compares against this render
             // rather than an older one.
@@ -158,12 +158,12 @@ namespace HUDPClient.ViewModels.Plots
             _yMax = YMax;
 
 
-            if (!true_e.XAxisChanged && !true_e.YAxisChanged)
+            if (!args.XAxisChanged && !args.YAxisChanged)
                 return;
 
             Debug.WriteLine("UPDATED " + _idx++);
 
-            if (true_e.XAxisChanged)
+            if (args.XAxisChanged)
             {
                 // Every scroll bar property depends on the X range, so all are raised together to
                 // keep the bound control consistent.
@@ -175,7 +175,7 @@ namespace HUDPClient.ViewModels.Plots
                 RaisePropertyChanged("ScrollBarLargeChange");
             }
 
-            OnViewportChanged(true_e);
+            OnViewportChanged(args);
         }
 
         public void AddValue(string id, double value, bool addMarker)
@@ -315,9 +315,9 @@ namespace HUDPClient.ViewModels.Plots
             // threads cannot interleave with a render.
             lock (SyncRoot)
             {
-                foreach (var plot in _DataSources.Values)
+                foreach (var dataSource in _DataSources.Values)
                 {
-                    plot.PrepareToRender();
+                    dataSource.PrepareToRender();
                 }
                 InvalidatePlot(true);
             }

@@ -346,10 +346,10 @@ CreateSetAndCheckCurrentLoopAmperageTest(8, 0.1),
         /// </summary>
         Test CreateEnableConnectionTest()
         {
-            var connected = DeviceTypes.Sensor_CurrentLoop_Debug.GetDescription();
+            var deviceName = DeviceTypes.Sensor_CurrentLoop_Debug.GetDescription();
 
             return new Test(
-                $"Включение связи. Устройство \"{connected}\" обнаружено в системе",
+                $"Включение связи. Устройство \"{deviceName}\" обнаружено в системе",
                 t =>
             {
                 _stand.SensorDebug.SendOneWay<EnableCommunication>();

@@ -14,10 +14,10 @@ namespace HUDPClient.Views.Devices {
         protected DeviceViewModel Device;
 
         public DeviceControl() {
-            DataContextChanged += PlotView_DataContextChanged;
+            DataContextChanged += DeviceControl_DataContextChanged;
         }
 
-        private void PlotView_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e) {
+        private void DeviceControl_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e) {
             var device = DataContext as DeviceViewModel;
             // A DataContext that is not a device is ignored, and the previously attached device
             // stays in place.

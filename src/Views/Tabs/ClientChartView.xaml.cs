@@ -133,12 +133,12 @@ namespace HUDPClient.Views.Tabs
         }
 
         /// <summary>
-        /// Records the note between the data.
+        /// Records the packet, data or a note, in the order it comes.
         /// </summary>
-        public void Write(Packet note)
+        public void Write(Packet packet)
         {
             lock (_recordingLock)
-                _recorder?.Write(note);
+                _recorder?.Write(packet);
         }
 
         private void Client_UdpDataReceived(object sender, Packet packet)

@@ -255,7 +255,7 @@ namespace HUDPClient.ViewModels.Clients.Devices
 
                     using (var file = System.IO.File.OpenRead(dlg.FileName))
                     {
-                        ushort n = 0;
+                        ushort blockNumber = 0;
                         byte[] block = new byte[64];
 
                         // A trailing part block is sent too; for a 1000-byte file count is 16 and
@@ -269,19 +269,19 @@ namespace HUDPClient.ViewModels.Clients.Devices
 
                             int j = 0;
                             // Each block gets up to `attempts` tries. A try succeeds only when the
-                            // reply is an Update echoing the same block number n.
+                            // reply is an Update echoing the same block number.
                             while (j < attempts)
                             {
                                 try
                                 {
                                     // Each try waits up to 5000 ms, so one block can take about 50
                                     // s before the user is asked whether to continue.
-                                    var update = Send(new SetUpdate(n, block), 5000) as Update;
+                                    var update = Send(new SetUpdate(blockNumber, block), 5000) as Update;
 
                                     // A null reply, a reply of a different packet type or a
                                     // mismatched block number all count as a failed try, the same
                                     // as an exception from Send.
-                                    if (update == null || update.BlockNumber != n)
+                                    if (update == null || update.BlockNumber != blockNumber)
                                         throw new System.Exception();
 
                                     break;
@@ -308,13 +308,13 @@ namespace HUDPClient.ViewModels.Clients.Devices
                             }
                             
 
-                            // Progress is set before n++, from the index of the block just sent.
+                            // Progress is set before blockNumber++, from the index of the block just sent.
                             // With count = 4 the values are 0, 25, 50 and 75, and only the line
                             // after the loop reports 100.
                             UpdateProgress = (double)i / count * 100;
                             // The block number is a ushort, so it wraps to 0 after 65535 blocks,
                             // which is about 4 MiB at 64 bytes per block.
-                            n++;
+                            blockNumber++;
                         }
                     }
 

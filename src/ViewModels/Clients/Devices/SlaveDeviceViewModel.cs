@@ -30,14 +30,14 @@ namespace HUDPClient.ViewModels.Clients.Devices
 
                 try
                 {
-                    var mode = new BPRSetMode
+                    var request = new BPRSetMode
                     {
                         Mode = value.ToByte(CultureInfo.InvariantCulture)
                     };
 
                     // Always sent to the main device, not to this device's own address; MainDevice
                     // is null until a device with address 1 connects.
-                    var response = MainDevice.Send(mode);
+                    var response = MainDevice.Send(request);
 
                     // Anything but a successful Acknowledge, including null, counts as failure.
                     if (!(response is Acknowledge ack) || ack.Result != AcknowledgeResults.Success)

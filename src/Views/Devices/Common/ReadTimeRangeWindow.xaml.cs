@@ -34,18 +34,18 @@ namespace HUDPClient.Views.Devices.Common
             }
         }
 
-        private DateTime _dateTime;
+        private DateTime _minDateTime;
         public DateTime MinDateTime
         {
             get
             {
-                return _dateTime;
+                return _minDateTime;
             }
             set
             {
                 // Each bound change refilters the list at once, so SectionsToRead never goes
                 // stale.
-                _dateTime = value;
+                _minDateTime = value;
                 UpdateSectionsToRead();
                 RaisePropertyChanged("MinDateTime");
                 RaisePropertyChanged("DateTimeRange");

@@ -51,9 +51,9 @@ namespace HUDPClient.Views.Devices.SKG
         }
 
         private void Device_AsyncPacketReceived(object sender, Packet packet) {
-            var dInfo = packet as SKGDebugBuffer;
+            var debugBuffer = packet as SKGDebugBuffer;
             // Only debug-buffer packets replace Buff; every other packet type is ignored.
-            if (dInfo != null) Buff = dInfo;
+            if (debugBuffer != null) Buff = debugBuffer;
         }
 
         #region Events

@@ -45,10 +45,10 @@ namespace HUDPClient.Views.Devices.SKG
         /// </summary>
         private static void PropertyChangedCallback(DependencyObject obj, DependencyPropertyChangedEventArgs args)
         {
-            var timePlotView = (FFTPlotView) obj;
-            if (timePlotView.Channel != int.MinValue &&
-                timePlotView.DataSet != int.MinValue)
-                timePlotView.Initialize(timePlotView.Channel, timePlotView.DataSet);
+            var view = (FFTPlotView) obj;
+            if (view.Channel != int.MinValue &&
+                view.DataSet != int.MinValue)
+                view.Initialize(view.Channel, view.DataSet);
         }
 
         /// <summary>
@@ -174,7 +174,7 @@ namespace HUDPClient.Views.Devices.SKG
 
                     // First bin sits at 28.125 kHz and each later bin is _xStep (3.125) higher,
                     // e.g. the third at 34.375.
-                    var time = 28.125;
+                    var frequency = 28.125;
 
                     // Для смещения линий.
                     {
@@ -182,17 +182,17 @@ namespace HUDPClient.Views.Devices.SKG
                         // frequency stay visible side by side.
                         var offset = 0.2;
                         if (channel == 0)
-                            time -= offset;
+                            frequency -= offset;
                         if (channel == 1 )
-                            time += offset;
+                            frequency += offset;
                     }
 
                     foreach (var value in deviceData.GetChannel(channel))
                     {
                         // Adding 1 keeps zero amplitudes at the stem base of the log axis instead
                         // of at log(0).
-                        Plot.AddPoint(dataSourceId, time, value + 1);
-                        time += _xStep;
+                        Plot.AddPoint(dataSourceId, frequency, value + 1);
+                        frequency += _xStep;
                     }
 
                     Plot.Update();

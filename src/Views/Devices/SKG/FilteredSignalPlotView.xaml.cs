@@ -92,7 +92,7 @@ namespace HUDPClient.Views.Devices.SKG
                 var dataSourceId = GetDataSourceId(typeof(DeviceData), _channel, i);
 
                 // BAND
-                var selectedSeries = new LineSeries {
+                var bandSeries = new LineSeries {
                     Title = SKGFilteredSignal.GetBandName(_channel, i),
                     StrokeThickness = 1.3,
                     Color = Plot.Colors[i]
@@ -107,7 +107,7 @@ namespace HUDPClient.Views.Devices.SKG
 
                 // Samples are 0.125 s apart, so the 30-second window holds 240 points per band.
                 var dataSource = new FixedStepPointDataSourceWithMarker(
-                    dataSourceId, Plot, selectedSeries, .125, XMin, XMax,
+                    dataSourceId, Plot, bandSeries, .125, XMin, XMax,
                     overLimSeries);
                 Plot.AddDataSource(dataSource);
             }

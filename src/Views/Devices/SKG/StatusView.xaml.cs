@@ -6,7 +6,7 @@ using HUDP.Common.Packets.Devices.SKG_1;
 using HUDPClient.Helpers;
 using Packet = HUDP.Common.Packets.Packet;
 using Acknowledge = HUDP.Common.Packets.Common.Acknowledge;
-using DateTime = HUDP.Common.Packets.DateTime.SetTime;
+using SetTime = HUDP.Common.Packets.DateTime.SetTime;
 
 namespace HUDPClient.Views.Devices.SKG
 {
@@ -102,7 +102,7 @@ namespace HUDPClient.Views.Devices.SKG
                     Info2 = info;
                     // Device clock differing from the PC's UTC time by over five minutes, either
                     // way, is shown in red.
-                    DateTimeBrush = Math.Abs((info.DeviceUTCDateTime - System.DateTime.UtcNow).TotalMinutes) > 5
+                    DateTimeBrush = Math.Abs((info.DeviceUTCDateTime - DateTime.UtcNow).TotalMinutes) > 5
                         ? Brushes.Red
                         : Brushes.Black;
                 }
@@ -120,7 +120,7 @@ namespace HUDPClient.Views.Devices.SKG
             {
                 try
                 {
-                    var response = Device.Send(new DateTime(System.DateTime.UtcNow));
+                    var response = Device.Send(new SetTime(DateTime.UtcNow));
                     var acknowledge = response as Acknowledge;
                     // No reply or a non-Ok acknowledge counts as failure and goes to the same
                     // error message as a send exception.

@@ -103,26 +103,26 @@ namespace HUDPClient.Views.Tabs.Main
         public void ButtonWriteClick(object Sender, RoutedEventArgs e)
         {
             
-            string path1 = "";
+            string fullPath = "";
             string name = "";
             string filename = DateTime.Now.ToString("dd_MM_yyyy") + ".csv";
             // With Path1 empty the file is created relative to the working directory.
-            path1 = Path.Combine(Path1, filename);
+            fullPath = Path.Combine(Path1, filename);
             if (TextBox1.Text != "") 
                  name = TextBox1.Text; 
             else
                  name = DateTime.Now.ToString("dd_MM_yyyy");
            
 
-            FullpathText.Text = path1;  
+            FullpathText.Text = fullPath;  
          
             try
             {
                
-                if (!File.Exists(path1))
+                if (!File.Exists(fullPath))
                 {
                     
-                    using StreamWriter sw = new StreamWriter(path1, true, Encoding.GetEncoding(1251));
+                    using StreamWriter sw = new StreamWriter(fullPath, true, Encoding.GetEncoding(1251));
 
                     sw.WriteLine("{0};Амплитуда;Фаза;Фаза(отн)", name);
                     for (int i = 0; i <= 5; i++)
@@ -139,7 +139,7 @@ namespace HUDPClient.Views.Tabs.Main
                 {
                     
 
-                    using StreamWriter sw = new StreamWriter(path1, true, Encoding.GetEncoding(1251));
+                    using StreamWriter sw = new StreamWriter(fullPath, true, Encoding.GetEncoding(1251));
                     sw.WriteLine("{0};Амплитуда;Фаза;Фаза(отн)", name);
                     for (int i = 0; i <= 5; i++)
                     {

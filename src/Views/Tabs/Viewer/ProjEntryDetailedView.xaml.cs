@@ -42,9 +42,9 @@ namespace HUDPClient.Views.Tabs.Viewer
 
         private static void ProjEntryChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
         { 
-            var w = (ProjEntryDetailedView)d;
+            var view = (ProjEntryDetailedView)d;
 
-            w.OnProjEntryChanged();
+            view.OnProjEntryChanged();
         }
         
         private void OnProjEntryChanged()

@@ -319,7 +319,7 @@ namespace HUDPClient.Views.Tabs.Viewer
                             {
                                 // Handlers are attached after the view models exist. A change to
                                 // IsVisible redraws only that stream.
-                                pointStream.PropertyChanged += Ds_PropertyChanged;
+                                pointStream.PropertyChanged += PointStream_PropertyChanged;
                             }
                         }
                         // This call sets the absolute X range from the data bounds of the loaded
@@ -385,7 +385,7 @@ namespace HUDPClient.Views.Tabs.Viewer
 
         #endregion PlotMouseEvents
 
-        private void Ds_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        private void PointStream_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName == "IsVisible") UpdatePointStream((PointStreamViewModel)sender, true);
         }

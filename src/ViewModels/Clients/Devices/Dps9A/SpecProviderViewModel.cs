@@ -314,14 +314,14 @@ namespace HUDPClient.ViewModels.Clients.Devices.Dps9A
             // Rows are windows (time) and columns are the spectrum values of each window. The
             // width is taken from the first result, so all results are expected to have the same
             // length.
-            var data1 = new double[res.Length, res[0].Length];
-            for (int i = 0; i <= data1.GetUpperBound(0); i++)
+            var spectrum = new double[res.Length, res[0].Length];
+            for (int i = 0; i <= spectrum.GetUpperBound(0); i++)
             {
-                for (int j = 0; j <= data1.GetUpperBound(1); j++)
-                    data1[i, j] = res[i][j];
+                for (int j = 0; j <= spectrum.GetUpperBound(1); j++)
+                    spectrum[i, j] = res[i][j];
             }
 
-            Data = data1;
+            Data = spectrum;
             // Re-applies the current slice position so it is snapped and clamped to the column
             // count of the new Data.
             CurrentHSpecSliceY = _currentHSpecSliceY;
