@@ -47,7 +47,7 @@ namespace HUDPClient.ViewModels
         private void Control_Unloaded(object sender, RoutedEventArgs e)
         {
             var control = (UserControl) sender;
-            ((UserControl)sender).IsVisibleChanged -= Control_IsVisibleChanged;
+            control.IsVisibleChanged -= Control_IsVisibleChanged;
             control.Unloaded -= Control_Unloaded;
         }
 
@@ -58,13 +58,12 @@ namespace HUDPClient.ViewModels
 
         private void UpdateRibbon(UserControl control)
         {
-            var isUserControlVisible = control.IsVisible;
-            if (isUserControlVisible)
+            if (control.IsVisible)
             {
                 // Resource keys are sorted so groups are added in a stable order. Every key must
                 // be a string, or the cast throws InvalidCastException.
                 foreach (
-                    RibbonGroup group in from string s in control.Resources.Keys.Cast<string>().OrderBy(s => s) select control.FindResource(s) as RibbonGroup into g where g != null select g)
+                    RibbonGroup group in from s in control.Resources.Keys.Cast<string>().OrderBy(s => s) select control.FindResource(s) as RibbonGroup into g where g != null select g)
                 {
                     Attach(@group);
                 }

@@ -134,7 +134,7 @@ namespace HUDPClient.ViewModels.Clients
 
             // Invoke blocks until the insert is done, so Devices already holds the device when
             // DeviceViewModelConnected fires below.
-            Dispatcher.Invoke((Action)(() =>
+            Dispatcher.Invoke(() =>
             {
                 // Inserts before the first device with a higher address, keeping the list in
                 // ascending address order; equal addresses go after existing ones.
@@ -147,7 +147,7 @@ namespace HUDPClient.ViewModels.Clients
                 }
 
                 Devices.Add(deviceViewModel);
-            }));
+            });
 
             OnDeviceViewModelConnected(deviceViewModel);
         }

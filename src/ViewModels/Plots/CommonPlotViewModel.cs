@@ -88,24 +88,24 @@ namespace HUDPClient.ViewModels.Plots
         public CommonPlotViewModel()
         {
             LegendPosition = LegendPosition.TopLeft;
-            LegendBackground = OxyColor.FromArgb((byte)200, (byte)255, (byte)255, (byte)255);
+            LegendBackground = OxyColor.FromArgb(200, 255, 255, 255);
             LegendFontSize = 11;
 
             XAxis = new LinearAxis
             {
                 Position = AxisPosition.Bottom,
-                MajorGridlineColor = OxyColor.FromArgb((byte)40, (byte)0, (byte)0, (byte)139),
+                MajorGridlineColor = OxyColor.FromArgb(40, 0, 0, 139),
                 MajorGridlineStyle = LineStyle.Solid,
-                MinorGridlineColor = OxyColor.FromArgb((byte)10, (byte)0, (byte)0, (byte)139),
+                MinorGridlineColor = OxyColor.FromArgb(10, 0, 0, 139),
                 MinorGridlineStyle = LineStyle.Solid
             };
             Axes.Add(XAxis);
             YAxis = new LinearAxis
             {
                 Position = AxisPosition.Left,
-                MajorGridlineColor = OxyColor.FromArgb((byte)40, (byte)0, (byte)0, (byte)139),
+                MajorGridlineColor = OxyColor.FromArgb(40, 0, 0, 139),
                 MajorGridlineStyle = LineStyle.Solid,
-                MinorGridlineColor = OxyColor.FromArgb((byte)10, (byte)0, (byte)0, (byte)139),
+                MinorGridlineColor = OxyColor.FromArgb(10, 0, 0, 139),
                 MinorGridlineStyle = LineStyle.Solid
             };
             Axes.Add(YAxis);

@@ -372,9 +372,9 @@ CreateSetAndCheckCurrentLoopAmperageTest(8, 0.1),
                     throw new Exception();
 
                 var result2 = _stand.SensorDebug.Send<GetDigitalInputs, DigitalInputs>(DefaultLongDelay);
-                // The step passes only when the input for the selected relay reads 0 after the
+                // The step passes only when the input for the selected relay reads Off after the
                 // status is set.
-                if (result2.Leds[led] != 0)
+                if (result2.Leds[led] != BPR_2T_LedGlowStatuses.Off)
                     throw new Exception();
             });
         }
